@@ -1,0 +1,7 @@
+namespace Selsano.IMDB.Parser
+{
+    public class OrQueryItem : QueryItem
+    {
+        public OrQueryItem() : base() { }
+    }
+}

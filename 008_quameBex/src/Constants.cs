@@ -1,0 +1,12 @@
+/// <summary>
+/// Summary description for Constants
+/// </summary>
+public class Constants
+{
+	public Constants()
+	{}
+
+    public const string ActiveCampaignTopicId = "ActiveCampaign";
+    public const string CampaignAdTopicId = "CurrentCampaignAd";
+    public const string PreviewCampaignAdTopicId = "PreviewCampaignAd";
+}

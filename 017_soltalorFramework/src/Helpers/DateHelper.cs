@@ -1,0 +1,9 @@
+namespace soltalor.Framework.Helpers
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class DateHelper
+    {
+    }
+}
