@@ -165,13 +165,13 @@ namespace Selsano.DirectoryServices
                     // The query only requests persons and groups, so organizational units only
                     // appear if the directory classifies them that way.
                     case "organizationalUnit":
-                        fi.Type = FilterItemTypes.ou;
+                        fi.Type = FilterItemTypes.DirectoryOrganizationUnit;
                         break;
                     case "group":
-                        fi.Type = FilterItemTypes.group;
+                        fi.Type = FilterItemTypes.DirectoryGroup;
                         break;
                     default:
-                        fi.Type = FilterItemTypes.other;
+                        fi.Type = FilterItemTypes.DirectoryUser;
                         break;
                 }
                 fi.Value = name;

@@ -69,7 +69,7 @@ namespace Selsano.DirectoryServices
                     FilterItem fi = new FilterItem();
                     // Any value containing "@" is treated as an exact email address; all others,
                     // such as "example.com", are treated as exact domains.
-                    fi.Type = tmp.Contains("@") ? FilterItemTypes.exact_email : FilterItemTypes.exact_domain;
+                    fi.Type = tmp.Contains("@") ? FilterItemTypes.ExternalUser : FilterItemTypes.ExternalDomain;
                     fi.Value = tmp;
                     items.Add(fi);
                 }

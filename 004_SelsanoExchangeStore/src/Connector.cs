@@ -246,7 +246,7 @@ namespace Selsano.ExchangeStore
         {
             logger.DebugFormat("AddCampaign() was invoked for Adset ID {0}", adset.Id);
             ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
-            string strBody = processor.GetNewBody(adset, EmailBodyType.HTML, message.HTMLBody);
+            string strBody = processor.GetNewBody(adset, EmailBodyType.Html, message.HTMLBody);
             
             // The trailing newline leaves room after the campaign body for the signature.
             strBody += Environment.NewLine;  // for signature
@@ -328,7 +328,7 @@ namespace Selsano.ExchangeStore
 
             // Every recipient list is passed along with the sender, so the processor decides which
             // campaign applies from all of them.
-            return processor.GetActiveAdset(CampaignTargets.ToName, sender, to, cc, bcc);
+            return processor.GetActiveAdset(CampaignTargets.Internal, sender, to, cc, bcc);
         }
 
 
@@ -364,7 +364,7 @@ namespace Selsano.ExchangeStore
             // body otherwise; BodyType below follows the same choice.
             msg.Body = (string.IsNullOrEmpty(exmessage.HTMLBody) ? exmessage.TextBody : exmessage.HTMLBody);
             msg.BodyType = (string.IsNullOrEmpty(exmessage.HTMLBody) ? EmailBodyTypes.PlainText : EmailBodyTypes.HTML);
-            msg.RequestedManipulations = EmailManipulationTypes.AddSignature;
+            msg.RequestedManipulations = EmailManipulationTypes.Signature;
 
             ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
             bool Modified = processor.ProcessMessage(msg);

@@ -49,15 +49,13 @@ public class FilterListItem
 
         switch (this.type)
         {
-            case FilterItemTypes.User:
-            case FilterItemTypes.UserDistribution:
+            case FilterItemTypes.DirectoryUser:
                 typeStr = Resources.MultiLang.FilterItemTypeUser;
                 break;
-            case FilterItemTypes.Group:
-            case FilterItemTypes.GroupDistribution:
+            case FilterItemTypes.DirectoryGroup:
                 typeStr = Resources.MultiLang.FilterItemTypeGroup;
                 break;
-            case FilterItemTypes.OrganizationalUnit:
+            case FilterItemTypes.DirectoryOrganizationUnit:
                 typeStr = Resources.MultiLang.FilterItemTypeOU;
                 break;
         }

@@ -149,7 +149,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         if (lstBannerTypes.SelectedValue == "AdText")
             ai.BannerType = BannerTypes.AdText;
         else
-            ai.BannerType = BannerTypes.Standard;
+            ai.BannerType = BannerTypes.EmbededBanner;
     }
 
     /// <summary>
@@ -388,7 +388,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
 
         if (AdSet != null)
         {
-            if (AdSet.BannerType == BannerTypes.Standard || AdSet.BannerType == BannerTypes.RSS)
+            if (AdSet.BannerType == BannerTypes.EmbededBanner || AdSet.BannerType == BannerTypes.LinkedBanner)
             {
                 ShowBannerSelectorPopup(2);
             }
@@ -407,7 +407,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
 
         if (AdSet != null)
         {
-            if (AdSet.BannerType == BannerTypes.Standard || AdSet.BannerType == BannerTypes.RSS)
+            if (AdSet.BannerType == BannerTypes.EmbededBanner || AdSet.BannerType == BannerTypes.LinkedBanner)
             {
                 ShowBannerSelectorPopup(3);
             }
@@ -541,7 +541,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
     protected void lstBannerTypes_SelectedIndexChanged(object sender, EventArgs e)
     {
         if (lstBannerTypes.SelectedIndex == 0)
-            AdSet.BannerType = BannerTypes.Standard;
+            AdSet.BannerType = BannerTypes.EmbededBanner;
         else
             AdSet.BannerType = BannerTypes.AdText;
     }
@@ -653,7 +653,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
 
         if (AdSet != null)
         {
-            if (AdSet.BannerType == BannerTypes.Standard || AdSet.BannerType == BannerTypes.RSS)
+            if (AdSet.BannerType == BannerTypes.EmbededBanner || AdSet.BannerType == BannerTypes.LinkedBanner)
             {
                 ShowBannerSelectorPopup(1);
             }

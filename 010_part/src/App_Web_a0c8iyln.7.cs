@@ -133,7 +133,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         // GetSenderFilterFromRequest maps it back the same way, so a load-then-save round trip
         // keeps the action.
         this.idIncludeSenders.Checked = (isSenModeExcl
-                    && (this.senAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Exclude));
+                    && (this.senAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Deny));
         if (!isSenModeExcl) {
             this.idIncludeSenders.InputAttributes.Add("disabled", "true");
             this.idExcludeSenders.InputAttributes.Add("disabled", "true");
@@ -149,7 +149,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
                     && (this.recAddressBook.Items.Count != 0));
         this.idIncludeAllRecipients.Checked = !isRecModeInc;
         this.idIncludeRecipients.Checked = (isRecModeInc
-                    && (this.recAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Exclude));
+                    && (this.recAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Deny));
         if (!isRecModeInc) {
             this.idIncludeRecipients.InputAttributes.Add("disabled", "true");
             this.idExcludeRecipients.InputAttributes.Add("disabled", "true");
@@ -170,8 +170,8 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
             newItem = new Selsano.IMDB.Client.FilterItem();
             newItem.Value = item;
             newItem.Type = (((bool)(item.Contains("@")))
-                        ? Selsano.IMDB.Client.FilterItemTypes.Email
-                        : Selsano.IMDB.Client.FilterItemTypes.Domain);
+                        ? Selsano.IMDB.Client.FilterItemTypes.ExternalUser
+                        : Selsano.IMDB.Client.FilterItemTypes.ExternalDomain);
             this.addressBook.Items.Add(newItem);
         }
         Selsano.IMDB.Client.SelsanoConfigurationInfo configuration;
@@ -367,7 +367,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     private void SaveFilters() {
         // Filters are saved only for SimpleUser; for any other user type this returns without
         // saving, and the caller still redirects.
-        if ((UsersManager.ActiveUserType != UserType.SimpleUser)) {
+        if ((UsersManager.ActiveUserType != UserType.User)) {
             return;
         }
         if (this.IsGlobalEditMode) {
@@ -409,10 +409,10 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
             return null;
         }
         Selsano.IMDB.Client.DefaultActions senAction = (this.idIncludeSenders.Checked
-                    ? Selsano.IMDB.Client.DefaultActions.Exclude
-                    : Selsano.IMDB.Client.DefaultActions.Include);
+                    ? Selsano.IMDB.Client.DefaultActions.Deny
+                    : Selsano.IMDB.Client.DefaultActions.Allow);
         Selsano.IMDB.Client.FilterInfo senFilter = this.ToFilterInfo(senArray, senAction);
-        senFilter.Type = Selsano.IMDB.Client.FilterTypes.Sender;
+        senFilter.Type = Selsano.IMDB.Client.FilterTypes.FromFilter;
         return senFilter;
     }
     
@@ -423,17 +423,17 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
             return null;
         }
         Selsano.IMDB.Client.DefaultActions recAction = (this.idIncludeRecipients.Checked
-                    ? Selsano.IMDB.Client.DefaultActions.Exclude
-                    : Selsano.IMDB.Client.DefaultActions.Include);
+                    ? Selsano.IMDB.Client.DefaultActions.Deny
+                    : Selsano.IMDB.Client.DefaultActions.Allow);
         Selsano.IMDB.Client.FilterInfo recFilter = this.ToFilterInfo(recArray, recAction);
-        recFilter.Type = Selsano.IMDB.Client.FilterTypes.Recipient;
+        recFilter.Type = Selsano.IMDB.Client.FilterTypes.ToFilter;
         return recFilter;
     }
     
     private Selsano.IMDB.Client.FilterInfo ToFilterInfo(string[] addresses, Selsano.IMDB.Client.DefaultActions defaultAction) {
         Selsano.IMDB.Client.FilterInfo result = new Selsano.IMDB.Client.FilterInfo();
         // The type is provisional; both callers overwrite it with Sender or Recipient.
-        result.Type = Selsano.IMDB.Client.FilterTypes.Sender;
+        result.Type = Selsano.IMDB.Client.FilterTypes.FromFilter;
         result.DefaultAction = defaultAction;
         Selsano.IMDB.Client.FilterItem newItem;
         FilterListItem uiItem;
@@ -468,11 +468,11 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         // Only the first sender filter and the first recipient filter are used; any later filters
         // of the same type are ignored.
         foreach (Selsano.IMDB.Client.FilterInfo filter in filters) {
-            if (((filter.Type == Selsano.IMDB.Client.FilterTypes.Sender) 
+            if (((filter.Type == Selsano.IMDB.Client.FilterTypes.FromFilter) 
                         && (senFilter == null))) {
                 senFilter = filter;
             }
-            else if (((filter.Type == Selsano.IMDB.Client.FilterTypes.Recipient) 
+            else if (((filter.Type == Selsano.IMDB.Client.FilterTypes.ToFilter) 
                         && (recFilter == null))) {
                 recFilter = filter;
             }
@@ -626,7 +626,7 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
                 case Selsano.IMDB.Client.BannerTypes.AdText:
                     bannerType = Resources.MultiLang.AdTypeAdText;
                     break;
-                case Selsano.IMDB.Client.BannerTypes.AdLinkedBanner:
+                case Selsano.IMDB.Client.BannerTypes.LinkedBanner:
                     bannerType = Resources.MultiLang.AdTypeAdLinkedBanner;
                     break;
                 default:
@@ -742,7 +742,7 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     
     protected void gvAdsets_RowDeleting(object sender, System.Web.UI.WebControls.GridViewDeleteEventArgs e) {
         // Deleting is allowed only for SimpleUser; for other user types the request is ignored.
-        if ((UsersManager.ActiveUserType != quameBex.Users.UserType.SimpleUser)) {
+        if ((UsersManager.ActiveUserType != quameBex.Users.UserType.User)) {
             return;
         }
         int id = -1;

@@ -589,7 +589,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
                     string _email = email.Trim();
                     FilterListItem _item = new FilterListItem();
                     _item.Name = _email;
-                    _item.Type = _email.Contains("@") ? FilterItemTypes.EmailAddress : FilterItemTypes.DomainName;
+                    _item.Type = _email.Contains("@") ? FilterItemTypes.ExternalUser : FilterItemTypes.ExternalDomain;
                     lstAvailableItems.Items.Add(new ListItem(_item.ToString(), _item.ToValue()));
                 }
             }
@@ -688,7 +688,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
 
         FilterListItem _item = new FilterListItem();
         _item.Name = email;
-        _item.Type = email.Contains("@") ? FilterItemTypes.EmailAddress : FilterItemTypes.DomainName;
+        _item.Type = email.Contains("@") ? FilterItemTypes.ExternalUser : FilterItemTypes.ExternalDomain;
         lstAvailableItems.Items.Add(new ListItem(_item.ToString(), _item.ToValue()));
     }
 

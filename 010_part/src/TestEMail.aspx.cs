@@ -179,10 +179,10 @@ public partial class TestEMail : BaseWebPage
                 string body = System.IO.File.ReadAllText(path, Encoding.Unicode);
                 ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
 
-                string theBody = processor.GetNewBody(CampaignAd, EmailBodyType.Regular, body);
+                string theBody = processor.GetNewBody(CampaignAd, EmailBodyType.Html, body);
                 System.Net.Mail.MailMessage msg = MailOperations.GetMailMessage(theBody, txtEMail.Text);
                 // Ad files are attached only for attachment-type banners.
-                if (CampaignAd.BannerType == BannerTypes.Attachment)
+                if (CampaignAd.BannerType == BannerTypes.EmbededBanner)
                     MailOperations.AddAttachments(CampaignAd, msg);
                 MailOperations.SendMail(msg);
             }

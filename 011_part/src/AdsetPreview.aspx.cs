@@ -93,7 +93,7 @@ public partial class AdsetPreview : BaseWebPage, IRequiresSessionState
 		path = "./Banners/" + path;
 
 		string html;
-		if (CampaignAd.BannerType == BannerTypes.Text)
+		if (CampaignAd.BannerType == BannerTypes.AdText)
 		{
 			var serverPath = Server.MapPath(path);
 			try

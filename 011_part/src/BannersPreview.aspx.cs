@@ -64,7 +64,7 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
             RebuildBannersList();
         }
 
-        btnUpload.Enabled = (UsersManager.ActiveUserType == UserType.OfflineOne);
+        btnUpload.Enabled = (UsersManager.ActiveUserType == UserType.User);
     }
 
     /// <summary>

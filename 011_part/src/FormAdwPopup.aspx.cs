@@ -19,7 +19,7 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
     {
         if (AdSet != null)
         {
-            if (AdSet.AdPosition == AdPositions.HouseBottom || AdSet.AdPosition == AdPositions.HouseTop)
+            if (AdSet.AdPosition == AdPositions.Bottom || AdSet.AdPosition == AdPositions.Top)
             {
                 maxLineRegular = 25;
                 maxLineTitel = 20;

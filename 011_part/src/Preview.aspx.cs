@@ -19,7 +19,7 @@ public partial class Preview : BaseWebPage
          string pathToAdTemplate = Server.MapPath(AdUtils.GetCurrentCampaignAdTemplateUrl());//relative url
 
         // Only the first ad decides banner or text, and its AdsPerMail sets how many links show.
-        bool IsBannerCamp = Campaign.Ads[0].BannerType == BannerTypes.Banner;
+        bool IsBannerCamp = Campaign.Ads[0].BannerType == BannerTypes.EmbededBanner;
 
         int adNum = Campaign.Ads[0].AdsPerMail;
         // A value other than 1, 2 or 3 leaves all three links visible, but only link1 gets its url

@@ -57,7 +57,7 @@ public partial class AdsetPreview : BaseWebPage , IRequiresSessionState
         StringBuilder sb = new StringBuilder();
         sb.Append("<table>");
 
-        if (CampaignAd.AdPosition == AdPositions.Vertical || CampaignAd.AdPosition == AdPositions.Horizontal)
+        if (CampaignAd.AdPosition == AdPositions.Bottom || CampaignAd.AdPosition == AdPositions.Top)
         {
             sb.Append("<tr>");
             for (int i = 0; i < CampaignAd.AdsPerMail; i++)
@@ -104,7 +104,7 @@ public partial class AdsetPreview : BaseWebPage , IRequiresSessionState
 
         banner = "./Banners/" + banner;
 
-        if (CampaignAd.BannerType == BannerTypes.TextTemplate)
+        if (CampaignAd.BannerType == BannerTypes.AdText)
         {
             string filePath = Server.MapPath(banner);
             string content;

@@ -80,7 +80,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
                 String body = template;
                 logger.Debug("Get new body");
                 body = processor.GetNewBody(
-                    CampaignAd, EmailBodyType.TestEmail, body);
+                    CampaignAd, EmailBodyType.Html, body);
                 
                 logger.Debug("Add Banners");
                 if (CampaignAd.BannerType == BannerTypes.EmbededBanner)

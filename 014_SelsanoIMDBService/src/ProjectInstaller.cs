@@ -281,7 +281,7 @@ namespace Selsano.IMDB.Service
 
             // Create Default Ad
             AdInfo adinfo = new AdInfo();
-            adinfo.AdType = BannerTypes.BIG;
+            adinfo.AdType = BannerTypes.EmbededBanner;
             adinfo.Name = this.defaultBanner;
             cservices.CreateAd(adinfo);
 
@@ -293,8 +293,8 @@ namespace Selsano.IMDB.Service
             //Create Default AdSet
             AdInfo tempAdInfo = cservices.GetAd(1);
             AdsetInfo adSetInfo = new AdsetInfo();
-            adSetInfo.AdPosition = AdPositions.BOTTOM;
-            adSetInfo.BannerType = BannerTypes.BIG;
+            adSetInfo.AdPosition = AdPositions.Bottom;
+            adSetInfo.BannerType = BannerTypes.EmbededBanner;
             adSetInfo.AdsPerMail = 1;
             adSetInfo.Ad1Id = tempAdInfo.ID;
             adSetInfo.Ad1Name = tempAdInfo.Name;
@@ -306,7 +306,7 @@ namespace Selsano.IMDB.Service
             CampaignInfo campaignInfo = new CampaignInfo();
             campaignInfo.CustomerID = gcid;
             campaignInfo.Name = this.defaultCampaignName;
-            campaignInfo.Status = CampaignStatuses.ACTIVE;
+            campaignInfo.Status = CampaignStatuses.Open;
             campaignInfo.Ads.Add(adSetInfo);
             cservices.CreateCampaign(campaignInfo);
 

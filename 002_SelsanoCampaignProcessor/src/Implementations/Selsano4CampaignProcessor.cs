@@ -367,7 +367,7 @@ namespace Selsano.CampaignProcessor.Implementations
             // failure is logged and the changed body is still returned.
             try
             {
-                Configuration.IMDBClient.CampaignMailSent(Selsano.IMDB.Client.CampaignTargets.TARGET_KING, ad.CampaignId);
+                Configuration.IMDBClient.CampaignMailSent(Selsano.IMDB.Client.CampaignTargets.External, ad.CampaignId);
             }
             catch (Exception ex)
             {
@@ -439,7 +439,7 @@ namespace Selsano.CampaignProcessor.Implementations
         private string GetAdHtml(Selsano.IMDB.Client.BannerTypes bannerType, string adName, string link, string instanceId)
         {
             string html = "";
-            if (bannerType == BannerTypes.EMBEDDED_BANNER)
+            if (bannerType == BannerTypes.EmbededBanner)
             {
                 if (link.Trim() == "")
                 {
@@ -450,7 +450,7 @@ namespace Selsano.CampaignProcessor.Implementations
                     html = string.Format(EmbededBannerTemplate, link, instanceId);
                 }
             }
-            else if (bannerType == BannerTypes.LINKED_BANNER)
+            else if (bannerType == BannerTypes.LinkedBanner)
             {
                 string bannerUrl = LinkedBannersUrl + adName;
                 if (link.Trim() == "")

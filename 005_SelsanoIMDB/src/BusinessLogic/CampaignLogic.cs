@@ -41,7 +41,7 @@ namespace Selsano.IMDB.BusinessLogic
                 List<CampaignInfo> activeCampaigns = new List<CampaignInfo>();
                 foreach (CampaignInfo ci in campaigns)
                 {
-                    if (((ci.Target & target) != 0) && (ci.Status == CampaignStatuses.Active))
+                    if (((ci.Target & target) != 0) && (ci.Status == CampaignStatuses.Open))
                     {
                         if (ci.ActiveFrom != null)
                         {

@@ -46,7 +46,7 @@ namespace Selsano.IMDB.DataProviders
 			{
 				// Only the first FROM filter is used. Any later FROM filters in the collection are
 				// ignored.
-				if (filter.Type == FilterTypes.from)
+				if (filter.Type == FilterTypes.FromFilter)
 				{
 					fromFilter = filter;
 					break;
@@ -89,7 +89,7 @@ namespace Selsano.IMDB.DataProviders
 			//find the from filter
 			foreach(FilterInfo filter in globalFilters)
 			{
-				if(filter.Type == FilterTypes.from)
+				if(filter.Type == FilterTypes.FromFilter)
 				{
 					fromFilter = filter;
 					break;
@@ -134,7 +134,7 @@ namespace Selsano.IMDB.DataProviders
 			{
 				// Only the first TO filter is used. Any later TO filters in the collection are
 				// ignored.
-				if (filter.Type == FilterTypes.to)
+				if (filter.Type == FilterTypes.ToFilter)
 				{
 					toFilter = filter;
 					break;
@@ -167,7 +167,7 @@ namespace Selsano.IMDB.DataProviders
 			//find the TO filter
 			foreach(FilterInfo filter in globalFilters)
 			{
-				if(filter.Type == FilterTypes.to)
+				if(filter.Type == FilterTypes.ToFilter)
 				{
 					toFilter = filter;
 					break;
@@ -199,7 +199,7 @@ namespace Selsano.IMDB.DataProviders
 		public static bool CampaignIsActive(CampaignInfo ci)
 		{
 			// A suspended campaign is inactive regardless of its send count or date window.
-			if (ci.Status == CampaignStatuses.suspended)
+			if (ci.Status == CampaignStatuses.Closed)
 			{
 				return false;
 			}
@@ -309,7 +309,7 @@ namespace Selsano.IMDB.DataProviders
 				UserInfo uiCustom = ad.GetUserInfoByEmail(sender);
 
 				//return on first sucess
-				bool passedFilter = (filter.DefaultAction == DefaultActions.allow);
+				bool passedFilter = (filter.DefaultAction == DefaultActions.Allow);
 
 				CaseInsensitiveComparer comparer = new CaseInsensitiveComparer();
 				foreach (FilterItem item in filter.Items)
@@ -317,14 +317,14 @@ namespace Selsano.IMDB.DataProviders
 					bool matched = false;
 					switch (item.Type)
 					{
-						case FilterItemTypes.personal:
-						case FilterItemTypes.group:
+						case FilterItemTypes.DirectoryUser:
+						case FilterItemTypes.DirectoryGroup:
 						{
 							// Personal and group items are checked only when the directory
 							// returned a non-empty name.
 							if (uiPersonal.name != string.Empty)
 							{
-								if (item.Type == FilterItemTypes.personal)
+								if (item.Type == FilterItemTypes.DirectoryUser)
 								{
 									if (0 == comparer.Compare(item.Value, uiPersonal.name))
 									{
@@ -333,7 +333,7 @@ namespace Selsano.IMDB.DataProviders
 									}
 								}
 								
-								if (item.Type == FilterItemTypes.group)
+								if (item.Type == FilterItemTypes.DirectoryGroup)
 								{
 									if (uiPersonal.groups.ContainsValue(item.Value))
 									{
@@ -344,7 +344,7 @@ namespace Selsano.IMDB.DataProviders
 							}
 							break;
 						}
-						case FilterItemTypes.email:
+						case FilterItemTypes.ExternalUser:
 						{
 							// Email items are compared with the address the custom provider
 							// returned, not with the raw sender.
@@ -354,7 +354,7 @@ namespace Selsano.IMDB.DataProviders
 							}
 							break;
 						}
-						case FilterItemTypes.customGrp:
+						case FilterItemTypes.ExternalDomain:
 						{
 							if ((uiCustom.groups.Count > 0) && (uiCustom.groups.ContainsValue(item.Value)))
 							{
@@ -437,8 +437,8 @@ namespace Selsano.IMDB.DataProviders
 				//if the filter is default = ALLOW and the mail WAS FOUND in the filter OR
 				//if the filter is default = DENY and the mail WAS NOT FOUND in the filter
 				//write to the log and return FALSE (i.e. the bulk is NOT allowed into the campaign) without trying any other email in the TO array
-				if(((filter.DefaultAction == DefaultActions.allow) && (foundInFilter)) || 
-					((filter.DefaultAction == DefaultActions.deny) && (!foundInFilter))) 
+				if(((filter.DefaultAction == DefaultActions.Allow) && (foundInFilter)) || 
+					((filter.DefaultAction == DefaultActions.Deny) && (!foundInFilter))) 
 				{
 					logger.DebugFormat("reciever {0} cannot participate in the campaign", cleanEmail);
 					// One rejected recipient rejects the whole mail, and the remaining recipients
