@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using LicenseUtils;
+using Activator = LicenseUtils.Activator;
 using System.Collections;
 using Microsoft.Win32;
 using System.Diagnostics;
@@ -23,7 +24,7 @@ namespace ActivationUtils
                 {
                     action = GetValueFromParam(arg);
 
-                    RegistryKey regkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\eXpESG");
+                    RegistryKey regkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\dalmeTec");
                     UTF8Encoding encoding = new UTF8Encoding();
                     byte[] arr = encoding.GetBytes(action);
                     string plString = System.Convert.ToBase64String(arr);
@@ -95,6 +96,7 @@ namespace ActivationUtils
             {
                 Console.WriteLine();
                 Console.WriteLine("Usage: LicenseGenerator.exe /action:[create/delete/read] /custId:[customerId] /code:[securityCode] /demodays:[NoOfDemoDays]");
+                return;
             }
             if (action.ToLower() == "create")
             {

@@ -6,6 +6,7 @@ using log4net;
 using Selsano.IMDB.DataProviders;
 using Selsano.LicensingClient;
 using LicenseUtils;
+using Activator = LicenseUtils.Activator;
 using System.Collections;
 
 namespace Selsano.IMDB.DataProviders 

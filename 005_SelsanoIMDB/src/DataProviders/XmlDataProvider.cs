@@ -19,6 +19,7 @@ using Selsano.IMDB.Parser;
 using Selsano.LicensingClient;
 using Selsano.IMDB.BusinessLogic;
 using LicenseUtils;
+using BannerTypes = Selsano.IMDB.Client.BannerTypes;
 
 using Selsano.DirectoryServices;
 
@@ -545,7 +546,7 @@ namespace Selsano.IMDB.DataProviders
             {
                 info.ActiveUntil = dataRow.activeUntil;
             }
-            info.Status = dataRow.active ? CampaignStatuses.Active : CampaignStatuses.InActive;
+            info.Status = dataRow.active ? CampaignStatuses.Open : CampaignStatuses.Closed;
             info.MaxSends = dataRow.IsmaxSendsNull() ? 0 : dataRow.maxSends;
             info.SentMails = dataRow.sentMails;
             info.Target = (CampaignTargets)dataRow.target;
@@ -856,7 +857,7 @@ namespace Selsano.IMDB.DataProviders
                         DateTime until = info.ActiveUntil.Value;
                         if (until < DateTime.Now)
                         {
-                            info.Status = CampaignStatuses.InActive;
+                            info.Status = CampaignStatuses.Closed;
                             campaignRow.AcceptChanges();
                             SaveStoreToFile();
                         }
@@ -866,7 +867,7 @@ namespace Selsano.IMDB.DataProviders
                     // the campaign inactive.
                     if ( info.MaxSends>0  && info.SentMails>=info.MaxSends)
                     {
-                        info.Status = CampaignStatuses.InActive;
+                        info.Status = CampaignStatuses.Closed;
                         campaignRow.AcceptChanges();
                         SaveStoreToFile();
                         
@@ -1003,7 +1004,7 @@ namespace Selsano.IMDB.DataProviders
                     campaignRow.customerId = campaignInfo.CustomerID;
                     campaignRow.name = campaignInfo.Name;
                     campaignRow.description = campaignInfo.Description;
-                    campaignRow.active = campaignInfo.Status==CampaignStatuses.Active;
+                    campaignRow.active = campaignInfo.Status==CampaignStatuses.Open;
                     if (campaignInfo.ActiveFrom.HasValue)
                     {
                         campaignRow.activeFrom = campaignInfo.ActiveFrom.Value;
@@ -1057,7 +1058,7 @@ namespace Selsano.IMDB.DataProviders
                     campaignRow.customerId = campaignInfo.CustomerID;
                     campaignRow.name = campaignInfo.Name;
                     campaignRow.description = campaignInfo.Description;
-                    campaignRow.active = campaignInfo.Status==CampaignStatuses.Active;
+                    campaignRow.active = campaignInfo.Status==CampaignStatuses.Open;
                     if (campaignInfo.ActiveFrom.HasValue)
                     {
                         campaignRow.activeFrom = campaignInfo.ActiveFrom.Value;
@@ -1130,7 +1131,7 @@ namespace Selsano.IMDB.DataProviders
 
                 // The Glooqit target needs the SMTP connector feature. Every other target needs
                 // the Outlook connector feature.
-                Features getFeauter = ( target == CampaignTargets.Glooqit ? Features.smtpConnetor : Features.outlookConnector );
+                Features getFeauter = ( target == CampaignTargets.External ? Features.Externall : Features.Internal );
                 if (!FeatureIsAllowed((int)getFeauter))
                 {
                     logger.ErrorFormat("License error: {0} connector is not allowed", target);
