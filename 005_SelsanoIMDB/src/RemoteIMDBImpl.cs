@@ -11,7 +11,7 @@ using LicenseUtils;
 
 namespace Selsano.IMDB
 {
-    public class RemoteIMDBImpl : MarshalByRefObject, IRemoteIMDB
+    public class RemoteIMDBImpl : MarshalByRefObject, IRemoteIMDB, ICampaignServices, ILicensingServices, ISignatureService
     { 
         #region ILicensingServices Members 
 

@@ -51,7 +51,7 @@ namespace Selsano.IMDB.Service
 		{
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
-            var xmlStorePath = AppDomain.CurrentDomain.BaseDirectory + @"SelsanoStore.xml";
+            var xmlStorePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SelsanoStore.xml");
             XmlDataProvider.Configure(new ConfigurationData
             {
                 SaveInterval = TimeSpan.FromSeconds(Settings.Default.SaveIntervalInSeconds),

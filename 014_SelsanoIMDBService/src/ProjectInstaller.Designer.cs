@@ -40,7 +40,7 @@ namespace Selsano.IMDB.Service
 		{
             this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
             this.serviceInstaller1 = new System.ServiceProcess.ServiceInstaller();
-            this.soltalorIMDBServiceController = new System.ServiceProcess.ServiceController();
+            this.soltalorIMDBServiceController = new System.ServiceProcess.ServiceController("soltalorIMDB");
             // 
             // serviceProcessInstaller1
             // 
@@ -53,10 +53,6 @@ namespace Selsano.IMDB.Service
             this.serviceInstaller1.DisplayName = "soltalor IMDB Host service";
             this.serviceInstaller1.ServiceName = "soltalorIMDB";
             this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
-            // 
-            // soltalorIMDBServiceController
-            // 
-            this.soltalorIMDBServiceController.ServiceName = "soltalorIMDB";
             // 
             // ProjectInstaller
             // 
