@@ -62,6 +62,7 @@ namespace Selsano.Tests
             Activator.DecreaseDemoTime(100 * 24 * 3600);
             Assert.Equal(0, Activator.LeftDemoDays());
             Assert.Equal(0, Activator.LeftDemoSecondsValue());
+            Tool.FreshMachineTrial();
         }
     }
 }

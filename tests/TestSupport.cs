@@ -50,11 +50,53 @@ namespace Selsano.Tests
             }
         }
 
+        /// <summary>
+        /// Leaves the test run's registry as a fresh machine's after its first activation key: a 14-day trial.
+        /// </summary>
+        public static void FreshMachineTrial()
+        {
+            ClearActivationKey();
+            LicenseUtils.Activator.GetActivationKey();
+        }
+
+        /// <summary>
+        /// The path of a file of the checkout, from the test assembly's folder (tests/bin/Debug/net48).
+        /// </summary>
+        public static string CheckoutPath(string relative)
+        {
+            return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../..", relative));
+        }
+
         public static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "selsano-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+    }
+}
+
+namespace Selsano.Tests
+{
+    /// <summary>
+    /// The directory stand-in (stubs/ldap/start.sh) that the test command starts on 127.0.0.1:3389.
+    /// </summary>
+    internal static class DirectoryStandIn
+    {
+        public static void Configure(Selsano.IMDB.Client.SelsanoConfigurationInfo config)
+        {
+            config.Domain = "127.0.0.1:3389/dc=selsano,dc=example";
+            config.DomainUserName = "cn=admin,dc=selsano,dc=example";
+            config.DomainPasswordName = "secret";
+        }
+
+        /// <summary>
+        /// The name of the Staff group (Bob, and Sales with Ann in it) as a directory search gives it.
+        /// </summary>
+        public static string StaffGroupName()
+        {
+            var directory = new Selsano.DirectoryServices.ActiveDirectoryServices("127.0.0.1:3389/dc=selsano,dc=example", "cn=admin,dc=selsano,dc=example", "secret");
+            return System.Linq.Enumerable.Single(directory.Search("Staff")).Value;
         }
     }
 }

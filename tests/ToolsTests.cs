@@ -25,6 +25,7 @@ namespace Selsano.Tests
             Assert.Contains("Usage: LicenseGenerator.exe", missingCode);
             Assert.DoesNotContain("activation code", missingCode);
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\dalmeTec\ActCode"));
+            Tool.FreshMachineTrial();
         }
 
         [Fact]
