@@ -2,12 +2,18 @@
 # Builds every part and runs the tests under Mono; starts the services the tests need and stops them after.
 set -u
 cd "$(dirname "$0")"
+root=$(pwd)
 dotnet build Selsano.sln -nologo -v q || exit 1
 
 # The tests write the registry (licence trial, PowerLink): they get one of their own.
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH=$(mktemp -d)
 work=$(mktemp -d)
+
+# The campaign processor's settings under c:\scripts4, which Mono maps to ./c:/scripts4 of the working folder.
+mkdir -p "$work/c:/scripts4"
+printf '%s' "$root/web" > "$work/c:/scripts4/config.txt"
+[ -f 002_SelsanoCampaignProcessor/CampaignProcessor.config ] && cp 002_SelsanoCampaignProcessor/CampaignProcessor.config "$work/c:/scripts4/"
 
 # The directory and back office stand-ins, and the data service in a folder of its own with a fresh store.
 stubs/ldap/start.sh 3389 "$work/ldap" || exit 1
@@ -17,20 +23,25 @@ export SELSANO_IMDB_DIR="$work/imdb"
 cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
 014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
 stop_services() {
+    cd "$root"
     014_SelsanoIMDBService/imdb.sh stop "$SELSANO_IMDB_DIR"
     kill "$(cat "$work/ldap/slapd.pid")" "$backoffice"
 }
 trap stop_services EXIT
 
+cd "$work"
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-    tests/bin/Debug/net48/Selsano.Tests.dll -noshadow -xml tests/bin/results.xml
+    $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll') -noshadow -xml "$work/results.xml"
 rc=$?
-python3 - <<'PY'
+python3 - "$work/results.xml" <<'PY'
+import sys
 import xml.etree.ElementTree as ET
 try:
-    a = ET.parse("tests/bin/results.xml").getroot().find("assembly")
-    print(f"{int(a.get('passed'))} passed, {int(a.get('failed')) + int(a.get('errors', 0))} failed")
-except (OSError, ET.ParseError, AttributeError):
+    assemblies = ET.parse(sys.argv[1]).getroot().findall("assembly")
+    passed = sum(int(a.get("passed")) for a in assemblies)
+    failed = sum(int(a.get("failed")) + int(a.get("errors", 0)) for a in assemblies)
+    print(f"{passed} passed, {failed} failed")
+except (OSError, ET.ParseError, TypeError):
     print("0 passed, 1 failed")
 PY
 exit $rc
