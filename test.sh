@@ -3,6 +3,9 @@
 set -u
 cd "$(dirname "$0")"
 root=$(pwd)
+# One run at a time on a machine: the data service's IPC port name is machine-wide.
+exec 9>/tmp/selsano-services.lock
+flock 9
 dotnet build Selsano.sln -nologo -v q || exit 1
 
 # The tests write the registry (licence trial, PowerLink): they get one of their own.
