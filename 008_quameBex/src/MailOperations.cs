@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using System.Net.Mail;
 using Selsano.IMDB.Client;
 using Selsano.CampaignProcessor;
+using MailMessage = System.Net.Mail.MailMessage;
 
 /// <summary>
 /// Summary description for MailOperations

@@ -13,7 +13,6 @@ using ASP;
 using Selsano.IMDB.Client;
 
 using Selsano.CampaignProcessor;
-using Net.Data;
 using quameBex.UI;
 
 public partial class Admin : System.Web.UI.Page

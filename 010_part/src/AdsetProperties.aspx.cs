@@ -282,7 +282,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
     /// </summary>
     private void SetLicensedItems()
     {
-        Selsano.LicensingClient.LicenseInfo licInfo = Selsano.IMDB.Client.IMDBFactory.LicensingServices.GetLicense();
+        Selsano.LicensingClient.LicenseInfo licInfo = IMDBFactory.LicensingServices.GetLicense();
 
         if (licInfo != null)
         {

@@ -12,7 +12,6 @@ using System.IO;
 using ASP;
 using Selsano.IMDB.Client;
 using Selsano.CampaignProcessor;
-using Net.Data;
 using quameBex.UI;
 using log4net;
 

@@ -16,11 +16,9 @@ using log4net;
 using quameBex.UI;
 using quameBex.Users;
 using System.Xml.XPath;
-using Selsano.IMDB.Client.Users;
 using System.Web.SessionState;
 using System.Web.UI.WebControls;
 
-using Selsano.IMDB.Client.Campaigns;
 
 public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionState
 {

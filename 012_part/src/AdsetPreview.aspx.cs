@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.Profile;
 using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Web.SessionState;
 using System.IO;
@@ -69,6 +71,7 @@ public partial class AdsetPreview : BaseWebPage , IRequiresSessionState
         }
         else
         {
+            // add cell to mid the html cell will be rep. as a table
             for (int i = 0; i < CampaignAd.AdsPerMail; i++)
                 sb.AppendFormat("<tr><td>{0}</td></tr>", GetContentHtml(i));
         }
@@ -121,6 +124,7 @@ public partial class AdsetPreview : BaseWebPage , IRequiresSessionState
         }
         else
         {
+            // Is banner
             return string.Format(bannerTemplate,
                 HttpUtility.HtmlAttributeEncode(link),
                 HttpUtility.HtmlAttributeEncode(banner));

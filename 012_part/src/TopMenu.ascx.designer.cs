@@ -1,0 +1,7 @@
+public partial class soldelixMasterPage {
+    
+    /// <summary>
+    /// DemoMessage control.
+    /// </summary>
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl DemoMessage;
+}
