@@ -181,7 +181,7 @@ public partial class Admin : System.Web.UI.Page
 
     protected void btnUpdateList_Click(object sender, EventArgs e)
     {
-        Server.Transfer("FilterDesigner.aspx?globaledit=true");
+        Server.Transfer("FilterEditor.aspx?globaledit=true");
     }
 
     #region *UI data*

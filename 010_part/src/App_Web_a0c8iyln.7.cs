@@ -760,7 +760,7 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     }
     
     protected void btnCont_Click(object sender, System.Web.UI.ImageClickEventArgs e) {
-        this.Response.Redirect("FilterDesigner.aspx");
+        this.Response.Redirect("FilterEditor.aspx");
     }
     
     protected void btnSave_Click(object sender, System.Web.UI.ImageClickEventArgs e) {
