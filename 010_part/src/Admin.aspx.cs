@@ -158,6 +158,7 @@ public partial class Admin : System.Web.UI.Page
             }
             info.BannerUrl = txtBannerURL.Text.Trim();
             info.MailFromAddress = txtMailFrom.Text.Trim();
+            info.SmtpServer = txtSMTPServer.Text.Trim();
             info.SendReports = (rbSendReport.SelectedIndex == 0) ? true : false;
             // An empty size limit is stored as 0; any other text must parse as an integer, or the
             // whole save fails.
