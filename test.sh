@@ -13,12 +13,17 @@ export MONO_IOMAP=all
 export MONO_REGISTRY_PATH=$(mktemp -d)
 work=$(mktemp -d)
 
+# The web root, copied as the tests write into it (login.xml, uploads); the web site serves the copy.
+export SELSANO_WEB_ROOT="$work/web"
+cp -r web "$SELSANO_WEB_ROOT"
+
 # The campaign processor's settings under c:\scripts4, which Mono maps to ./c:/scripts4 of the working folder.
 mkdir -p "$work/c:/scripts4"
-printf '%s' "$root/web" > "$work/c:/scripts4/config.txt"
+printf '%s' "$SELSANO_WEB_ROOT" > "$work/c:/scripts4/config.txt"
 [ -f 002_SelsanoCampaignProcessor/CampaignProcessor.config ] && cp 002_SelsanoCampaignProcessor/CampaignProcessor.config "$work/c:/scripts4/"
 
-# The directory and back office stand-ins, and the data service in a folder of its own with a fresh store.
+# The directory and back office stand-ins, the data service in a folder of its own with a fresh store, and the
+# web site (http://localhost/soltalor/) with $work as its working folder.
 stubs/ldap/start.sh 3389 "$work/ldap" || exit 1
 python3 stubs/BackOffice/backoffice.py 8086 > "$work/backoffice.log" 2>&1 &
 backoffice=$!
@@ -27,10 +32,12 @@ cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
 014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
 stop_services() {
     cd "$root"
+    016_ASP/web.sh stop "$work"
     014_SelsanoIMDBService/imdb.sh stop "$SELSANO_IMDB_DIR"
     kill "$(cat "$work/ldap/slapd.pid")" "$backoffice"
 }
 trap stop_services EXIT
+016_ASP/web.sh start "$work"
 
 cd "$work"
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
