@@ -22,7 +22,7 @@ namespace Selsano.ExchangeStore
         static Connector()
         {
             string LogFilePath = Assembly.GetExecutingAssembly().Location;
-            int i = LogFilePath.LastIndexOf(@"\");
+            int i = LogFilePath.LastIndexOfAny(new char[] { '\\', '/' });
             LogFilePath = LogFilePath.Substring(0, i) + @"\log4net.config";
 
             FileInfo confFile = new FileInfo(LogFilePath);
