@@ -206,12 +206,13 @@ namespace Selsano.ExchangeStore
 
             // The adset is looked up before the signature is added, so a failure in the lookup
             // escapes the signature step and is caught by ProcessBeginSave.
-            AdsetInfo adset = GetActiveAdset(message);
+            ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
+            AdsetInfo adset = GetActiveAdset(message, processor);
 
             try
             {
                 // A failure here is only logged; the message can still get a campaign afterwards.
-                if (ProcessForSignature(message))
+                if (ProcessForSignature(message, processor))
                 {
                     // send mail.
                     logger.Debug("Attempting to Save signature Mail");
@@ -316,14 +317,13 @@ namespace Selsano.ExchangeStore
             return (adset.Ad1Id != null && adset.Ad1Id > 0) ? processor.GetFilePath(adset.Ad1Name) : "";
         }
 
-        private static AdsetInfo GetActiveAdset(Message message)
+        private static AdsetInfo GetActiveAdset(Message message, ICampaignProcessor processor)
         {
             logger.Debug("GetActiveAdset() was invoked");
             string sender = message.From;
             string to = message.To;
             string cc = message.CC;
             string bcc = message.BCC;
-            ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
 
 
             // Every recipient list is passed along with the sender, so the processor decides which
@@ -348,7 +348,7 @@ namespace Selsano.ExchangeStore
             return comparer.Compare(objectClass, "IPM.Note") == 0;
         }
 
-        public static bool ProcessForSignature(CDO.Message exmessage)
+        public static bool ProcessForSignature(CDO.Message exmessage, ICampaignProcessor processor)
         {
             //Call Add Signature Code
 
@@ -365,8 +365,8 @@ namespace Selsano.ExchangeStore
             msg.Body = (string.IsNullOrEmpty(exmessage.HTMLBody) ? exmessage.TextBody : exmessage.HTMLBody);
             msg.BodyType = (string.IsNullOrEmpty(exmessage.HTMLBody) ? EmailBodyTypes.PlainText : EmailBodyTypes.HTML);
             msg.RequestedManipulations = EmailManipulationTypes.Signature;
+            msg.Headers = new System.Collections.Generic.Dictionary<string, string>();
 
-            ICampaignProcessor processor = CampainProcessorFactory.GetCampainProcessor();
             bool Modified = processor.ProcessMessage(msg);
 
             // The logo is embedded only when the processed body refers to the logo content ID, so
