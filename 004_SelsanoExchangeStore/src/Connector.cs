@@ -375,7 +375,7 @@ namespace Selsano.ExchangeStore
             {
                 // The config file holds the base directory for banners, and banners live in its
                 // Banners subfolder.
-                string bannerPath = System.IO.File.ReadAllText("C://Scripts4//config.txt");
+                string bannerPath = System.IO.File.ReadAllText("c://scripts4//config.txt");
                 bannerPath =  bannerPath + "//Banners//";
                 // MailAddress throws if From cannot be parsed; the exception is caught in
                 // ProcessCampaign and the signature step is skipped.
