@@ -85,7 +85,7 @@ namespace Selsano.CampaignProcessor.Implementations
         {
             get
             {
-                return DSOperations.Root + @"\banners\";
+                return DSOperations.Root + @"\Banners\";
             }
         }
 
