@@ -21,6 +21,8 @@ cp -r web "$SELSANO_WEB_ROOT"
 mkdir -p "$work/c:/scripts4"
 printf '%s' "$SELSANO_WEB_ROOT" > "$work/c:/scripts4/config.txt"
 [ -f 002_SelsanoCampaignProcessor/CampaignProcessor.config ] && cp 002_SelsanoCampaignProcessor/CampaignProcessor.config "$work/c:/scripts4/"
+# xunit runs each test assembly in the assembly's own folder: there, c: points at the same settings.
+for dir in $(dirname $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll')); do rm -rf "$dir/c:" && ln -s "$work/c:" "$dir/c:"; done
 
 # The directory and back office stand-ins, the data service in a folder of its own with a fresh store, and the
 # web site (http://localhost/soltalor/) with $work as its working folder.
