@@ -29,6 +29,11 @@ for dir in $(dirname $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll')
 stubs/ldap/start.sh 3389 "$work/ldap" || exit 1
 python3 stubs/BackOffice/backoffice.py 8086 > "$work/backoffice.log" 2>&1 &
 backoffice=$!
+# The SMTP stand-in on 127.0.0.1:25 (the product's SMTP server setting, localhost) keeps each mail in a Maildir.
+export SELSANO_MAILDIR="$work/maildir"
+mkdir -p "$SELSANO_MAILDIR/tmp" "$SELSANO_MAILDIR/new" "$SELSANO_MAILDIR/cur"
+/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$SELSANO_MAILDIR" > "$work/smtp.log" 2>&1 &
+smtp=$!
 export SELSANO_IMDB_DIR="$work/imdb"
 cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
 014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
@@ -36,7 +41,7 @@ stop_services() {
     cd "$root"
     016_ASP/web.sh stop "$work"
     014_SelsanoIMDBService/imdb.sh stop "$SELSANO_IMDB_DIR"
-    kill "$(cat "$work/ldap/slapd.pid")" "$backoffice"
+    kill "$(cat "$work/ldap/slapd.pid")" "$backoffice" "$smtp"
 }
 trap stop_services EXIT
 016_ASP/web.sh start "$work"
