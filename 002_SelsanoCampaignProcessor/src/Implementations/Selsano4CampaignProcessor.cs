@@ -363,7 +363,7 @@ namespace Selsano.CampaignProcessor.Implementations
                 source = source.Replace("{%" + replParamFormat + "3%}", ad3);
             }
 
-            // Always reported against TARGET_KING, whatever target GetActiveAdset was given. A
+            // Always reported against External, whatever target GetActiveAdset was given. A
             // failure is logged and the changed body is still returned.
             try
             {

@@ -1129,8 +1129,8 @@ namespace Selsano.IMDB.DataProviders
             {
                 logger.Debug("Test Is Feature Is Allowed");
 
-                // The Glooqit target needs the SMTP connector feature. Every other target needs
-                // the Outlook connector feature.
+                // The External target needs the Externall feature. Every other target needs
+                // the Internal feature.
                 Features getFeauter = ( target == CampaignTargets.External ? Features.Externall : Features.Internal );
                 if (!FeatureIsAllowed((int)getFeauter))
                 {
