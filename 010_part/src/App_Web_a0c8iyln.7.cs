@@ -684,8 +684,9 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     }
     
     private void PreviewAdset(int id) {
-        Selsano.IMDB.Client.AdsetInfo ai = this.GetCampaignAdset(id);
+        Selsano.IMDB.Client.AdsetInfo ai = this.Campaign.Ads[id];
         this.Session["CurrentCampaignAd"] = ai;
+        this.ClientScript.RegisterStartupScript(this.GetType(), "ShowAdsetPreview", "window.open(\"AdsetPreview.aspx\",\"_blank\");", true);
     }
     
     protected void gvAdsets_RowCreated(object sender, GridViewRowEventArgs e) {
