@@ -227,7 +227,8 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
 // check if this ad is used in another campaign
             bool found = false;
 
-            CampaignInfo[] ci = IMDBFactory.CampaignServices.GetAllCampaigns();
+            // GetAllCampaigns answers null when there are none.
+            CampaignInfo[] ci = IMDBFactory.CampaignServices.GetAllCampaigns() ?? new CampaignInfo[0];
             foreach (CampaignInfo item in ci)
             {
                 foreach (AdsetInfo ad in item.Ads)
