@@ -237,7 +237,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
         {
             rbNoFilter.Checked = false;
         }
-        lstAvailableItems.Enabled = lstFromSelected.Enabled = true;
+        lstAvailableItems.Enabled = lstToSelected.Enabled = true;
         ShowFilter();
     }
 
