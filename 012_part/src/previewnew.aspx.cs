@@ -92,7 +92,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
                         if (CampaignAd.Ad1Id.Value > 0)
                         {
                             logger.Debug("Add First Banner");
-                            String banner = "banners/" + CampaignAd.Ad1Name;
+                            String banner = "Banners/" + CampaignAd.Ad1Name;
                             logger.Debug(String.Format("banner[{0}]", banner));
                             int st = body.IndexOf("cid:SelsanoImg");
                             int en = body.IndexOf("'", st + 1);
@@ -105,7 +105,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
                         if (CampaignAd.Ad2Id.Value > 0)
                         {
                             logger.Debug("Add Second banner");
-                            String banner = "banners/" + CampaignAd.Ad2Name;
+                            String banner = "Banners/" + CampaignAd.Ad2Name;
                             logger.Debug(String.Format("banner[{0}]", banner));
                             int st = body.IndexOf("cid:SelsanoImg");
                             int en = body.IndexOf("'", st + 1);
@@ -118,7 +118,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
                         if (CampaignAd.Ad3Id.Value > 0)
                         {
                             logger.Debug("Add Third banner");
-                            String banner = "banners/" + CampaignAd.Ad3Name;
+                            String banner = "Banners/" + CampaignAd.Ad3Name;
                             logger.Debug(String.Format("banner[{0}]", banner));
                             int st = body.IndexOf("cid:SelsanoImg");
                             int en = body.IndexOf("'", st + 1);
