@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using System.Xml;
 using Selsano.IMDB;
@@ -264,15 +262,6 @@ namespace Selsano.Tests
     /// </summary>
     public class DataServiceOverIpcTests
     {
-        internal static T Remote<T>()
-        {
-            if (!Array.Exists(ChannelServices.RegisteredChannels, c => c is IpcClientChannel || c is IpcChannel))
-            {
-                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
-            }
-            return (T)System.Activator.GetObject(typeof(T), "ipc://Selsano/IMDB.rem");
-        }
-
         private static void Service(string command)
         {
             Process p = Process.Start("bash", Tool.CheckoutPath("014_SelsanoIMDBService/imdb.sh") + " " + command + " \"" + Environment.GetEnvironmentVariable("SELSANO_IMDB_DIR") + "\"");
@@ -283,17 +272,17 @@ namespace Selsano.Tests
         [Fact]
         public void CampaignsAreKeptAcrossARestartOfTheService()
         {
-            ICampaignServices imdb = Remote<ICampaignServices>();
+            ICampaignServices imdb = DataService.Remote<ICampaignServices>();
             int id = imdb.CreateCampaign(DataServiceTests.NewCampaign("Kept", -1)).ID;
 
             Service("stop");
             Service("start");
 
-            imdb = Remote<ICampaignServices>();
+            imdb = DataService.Remote<ICampaignServices>();
             Assert.Equal("Kept", imdb.GetCampaign(id).Name);
             Assert.Equal(id + 1, imdb.CreateCampaign(DataServiceTests.NewCampaign("Next", -1)).ID);
             int daysLeft;
-            Assert.True(Remote<ILicensingServices>().IsInDemoMode(out daysLeft));
+            Assert.True(DataService.Remote<ILicensingServices>().IsInDemoMode(out daysLeft));
             imdb.DeleteCampaign(id);
             imdb.DeleteCampaign(id + 1);
         }

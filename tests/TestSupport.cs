@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using Xunit;
 
 // The product keeps static state (the store, the licence, the CSV filter store), so tests run one at a time.
@@ -97,6 +99,24 @@ namespace Selsano.Tests
         {
             var directory = new Selsano.DirectoryServices.ActiveDirectoryServices("127.0.0.1:3389/dc=selsano,dc=example", "cn=admin,dc=selsano,dc=example", "secret");
             return System.Linq.Enumerable.Single(directory.Search("Staff")).Value;
+        }
+    }
+}
+
+namespace Selsano.Tests
+{
+    /// <summary>
+    /// The data service that the test command starts, reached over IPC as its clients reach it.
+    /// </summary>
+    internal static class DataService
+    {
+        public static T Remote<T>()
+        {
+            if (!Array.Exists(ChannelServices.RegisteredChannels, c => c is IpcClientChannel || c is IpcChannel))
+            {
+                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            }
+            return (T)System.Activator.GetObject(typeof(T), "ipc://Selsano/IMDB.rem");
         }
     }
 }

@@ -53,12 +53,8 @@ namespace Selsano.Exchange.Tests
         [Fact]
         public void Signature_IsAddedBeforeTheBodyEndButNotToRepliesOrForwards()
         {
-            ICampaignServices imdb = Store.Imdb();
-            SelsanoConfigurationInfo original = imdb.GetGlobalConfiguration();
-            SelsanoConfigurationInfo config = imdb.GetGlobalConfiguration();
-            Selsano.Tests.DirectoryStandIn.Configure(config);
-            config.AutomaticSignatureEnabled = true;
-            imdb.SetGlobalConfiguration(config);
+            ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();
+            SelsanoConfigurationInfo original = Store.SignaturesOn(imdb);
             try
             {
                 processor.GetActiveAdset(CampaignTargets.Internal, "Ann Smith <ann@selsano.example>", "bob@selsano.example", "", "");

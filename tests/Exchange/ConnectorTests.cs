@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Text.RegularExpressions;
 using ADODB;
 using Record = ADODB.Record;
@@ -38,13 +36,17 @@ namespace Selsano.Exchange.Tests
         /// </summary>
         public static readonly string Web = File.ReadAllText(@"c:\scripts4\config.txt");
 
-        public static ICampaignServices Imdb()
+        /// <summary>
+        /// Turns automatic signatures on with the directory stand-in's settings; returns the configuration before.
+        /// </summary>
+        public static SelsanoConfigurationInfo SignaturesOn(ICampaignServices imdb)
         {
-            if (!Array.Exists(ChannelServices.RegisteredChannels, c => c is IpcClientChannel || c is IpcChannel))
-            {
-                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
-            }
-            return (ICampaignServices)System.Activator.GetObject(typeof(ICampaignServices), "ipc://Selsano/IMDB.rem");
+            SelsanoConfigurationInfo original = imdb.GetGlobalConfiguration();
+            SelsanoConfigurationInfo config = imdb.GetGlobalConfiguration();
+            Selsano.Tests.DirectoryStandIn.Configure(config);
+            config.AutomaticSignatureEnabled = true;
+            imdb.SetGlobalConfiguration(config);
+            return original;
         }
 
         /// <summary>
@@ -89,12 +91,8 @@ namespace Selsano.Exchange.Tests
         [Fact]
         public void SavingAnOutgoingMessage_PutsTheCampaignsAdsAndTheSendersSignatureIntoIt()
         {
-            ICampaignServices imdb = Store.Imdb();
-            SelsanoConfigurationInfo original = imdb.GetGlobalConfiguration();
-            SelsanoConfigurationInfo config = imdb.GetGlobalConfiguration();
-            Selsano.Tests.DirectoryStandIn.Configure(config);
-            config.AutomaticSignatureEnabled = true;
-            imdb.SetGlobalConfiguration(config);
+            ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();
+            SelsanoConfigurationInfo original = Store.SignaturesOn(imdb);
             int id = Store.OpenTheOnlyCampaign(imdb, AdPositions.Bottom, 2);
             try
             {
@@ -119,7 +117,7 @@ namespace Selsano.Exchange.Tests
         [Fact]
         public void RepliesForwardsPlainTextProcessedMailAndOtherItems_AreLeftAsTheyAre()
         {
-            ICampaignServices imdb = Store.Imdb();
+            ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();
             int id = Store.OpenTheOnlyCampaign(imdb, AdPositions.Top, 1);
             try
             {

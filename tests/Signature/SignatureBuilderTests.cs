@@ -30,7 +30,7 @@ namespace Selsano.Signature.Tests
 
         private readonly string stored = File.ReadAllText(Stylesheet);
 
-        private readonly ICampaignServices services = WebSite.Remote<ICampaignServices>();
+        private readonly ICampaignServices services = DataService.Remote<ICampaignServices>();
 
         private readonly SelsanoConfigurationInfo before;
 

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -240,13 +238,5 @@ namespace Selsano.Web.Tests
             Assert.Contains("Password changed succesfuly.", Selsano.Tests.Tool.Run("evdano.exe", password, PathOf("App_Data"), "\n"));
         }
 
-        public static T Remote<T>()
-        {
-            if (!Array.Exists(ChannelServices.RegisteredChannels, c => c is IpcClientChannel || c is IpcChannel))
-            {
-                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
-            }
-            return (T)System.Activator.GetObject(typeof(T), "ipc://Selsano/IMDB.rem");
-        }
     }
 }

@@ -26,12 +26,12 @@ namespace Selsano.Web.Tests
     {
         private const string Ann = "cn=Ann Smith,dc=selsano,dc=example";
 
-        private readonly ICampaignServices services = WebSite.Remote<ICampaignServices>();
+        private readonly ICampaignServices services = DataService.Remote<ICampaignServices>();
 
         private static string TrialMessage()
         {
             int daysLeft;
-            Assert.True(WebSite.Remote<ILicensingServices>().IsInDemoMode(out daysLeft));
+            Assert.True(DataService.Remote<ILicensingServices>().IsInDemoMode(out daysLeft));
             return "quameBex will expire in " + daysLeft + " days.";
         }
 
@@ -86,7 +86,7 @@ namespace Selsano.Web.Tests
                     browser.Submit(null, ("idLicenceUpdate", new Upload("license.xml", UnsignedLicence(customerId))));
                     Assert.Contains("idLicenceUpdate", browser.Html);
                     Assert.DoesNotContain("txtPwd", browser.Html);
-                    Assert.True(WebSite.Remote<ILicensingServices>().GetLicense().DemoMode);
+                    Assert.True(DataService.Remote<ILicensingServices>().GetLicense().DemoMode);
                 }
             }
             finally
@@ -178,7 +178,7 @@ namespace Selsano.Web.Tests
                 int customerId = services.GetGlobalConfiguration().CustomerId;
                 browser.Submit("btnApply", ("idLicenceUpdate", new Upload("license.xml", UnsignedLicence(customerId))));
                 Assert.Equal("CampStatus.aspx", browser.Page);
-                Assert.True(WebSite.Remote<ILicensingServices>().GetLicense().DemoMode);
+                Assert.True(DataService.Remote<ILicensingServices>().GetLicense().DemoMode);
                 Assert.Equal("No License", browser.Open("Admin.aspx").Text("idLicenseCount"));
             }
         }

@@ -47,7 +47,7 @@ namespace Selsano.Wizard.Tests
     /// </summary>
     internal static class Wizard
     {
-        public static readonly ICampaignServices Services = WebSite.Remote<ICampaignServices>();
+        public static readonly ICampaignServices Services = Selsano.Tests.DataService.Remote<ICampaignServices>();
 
         public static Browser LoggedIn()
         {
@@ -284,7 +284,7 @@ namespace Selsano.Wizard.Tests
         [Fact]
         public void AdsetProperties_TheTrialsLicenceOffersEveryPositionTheTextAdAndUpToThreeAds()
         {
-            Assert.Equal(15, WebSite.Remote<ILicensingServices>().GetLicense().BannerTypes);
+            Assert.Equal(15, Selsano.Tests.DataService.Remote<ILicensingServices>().GetLicense().BannerTypes);
             using (var b = Wizard.LoggedIn())
             {
                 Wizard.Define(b);
