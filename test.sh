@@ -15,7 +15,6 @@ work=$(mktemp -d)
 
 # The web root, copied as the tests write into it (login.xml, uploads); the web site serves the copy.
 export SELSANO_WEB_ROOT="$work/web"
-cp -r web "$SELSANO_WEB_ROOT"
 
 # The campaign processor's settings under c:\scripts4, which Mono maps to ./c:/scripts4 of the working folder.
 mkdir -p "$work/c:/scripts4"
@@ -24,8 +23,7 @@ printf '%s' "$SELSANO_WEB_ROOT" > "$work/c:/scripts4/config.txt"
 # xunit runs each test assembly in the assembly's own folder: there, c: points at the same settings.
 for dir in $(dirname $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll')); do rm -rf "$dir/c:" && ln -s "$work/c:" "$dir/c:"; done
 
-# The directory and back office stand-ins, the data service in a folder of its own with a fresh store, and the
-# web site (http://localhost/soltalor/) with $work as its working folder.
+# The directory and back office stand-ins.
 stubs/ldap/start.sh 3389 "$work/ldap" || exit 1
 python3 stubs/BackOffice/backoffice.py 8086 > "$work/backoffice.log" 2>&1 &
 backoffice=$!
@@ -35,30 +33,61 @@ mkdir -p "$SELSANO_MAILDIR/tmp" "$SELSANO_MAILDIR/new" "$SELSANO_MAILDIR/cur"
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$SELSANO_MAILDIR" > "$work/smtp.log" 2>&1 &
 smtp=$!
 export SELSANO_IMDB_DIR="$work/imdb"
-cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
-014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
+# The data service from a fresh copy with a fresh store, and the web site (http://localhost/soltalor/) on a fresh
+# copy of the web root, with $work as its working folder.
+start_services() {
+    cd "$root"
+    rm -rf "$SELSANO_IMDB_DIR" "$SELSANO_WEB_ROOT"
+    cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
+    cp -r web "$SELSANO_WEB_ROOT"
+    014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
+    016_ASP/web.sh start "$work"
+    cd "$work"
+}
 stop_services() {
     cd "$root"
     016_ASP/web.sh stop "$work"
     014_SelsanoIMDBService/imdb.sh stop "$SELSANO_IMDB_DIR"
-    kill "$(cat "$work/ldap/slapd.pid")" "$backoffice" "$smtp"
+    cd "$work"
 }
-trap stop_services EXIT
-016_ASP/web.sh start "$work"
+trap 'stop_services; kill "$(cat "$work/ldap/slapd.pid")" "$backoffice" "$smtp"' EXIT
+start_services
 
-cd "$work"
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-    $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll') -noshadow -xml "$work/results.xml"
-rc=$?
-python3 - "$work/results.xml" <<'PY'
+# Mono's LDAP client (under System.DirectoryServices) races its reader thread when a connection closes, and now and
+# then that kills the process (an ObjectDisposedException on the reader thread, or a segmentation fault as the
+# thread ends). Each test project runs in a runner of its own; when the runner, the data service or the web host
+# died under it, the project runs again (up to five times) on freshly started services. A failing test fails each
+# time.
+# Whether the process of a pid file runs (a process that died stays a zombie until it is reaped).
+alive() { [ -s "$1" ] && ps -o stat= -p "$(cat "$1")" | grep -q '^[^Z]'; }
+rc=0
+results=()
+for dll in $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll'); do
+    name=$(basename "$dll" .dll)
+    results+=("$work/$name.xml")
+    for attempt in 1 2 3 4 5; do
+        rm -f "$work/$name.xml"
+        mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe "$dll" -noshadow \
+            -xml "$work/$name.xml"
+        result=$?
+        [ -s "$work/$name.xml" ] && alive "$SELSANO_IMDB_DIR/imdb.lock" && alive "$work/fastcgi.pid" && break
+        echo "A process died under $name (attempt $attempt); starting the services again."
+        stop_services
+        start_services
+    done
+    [ $result -ne 0 ] && rc=1
+done
+python3 - "${results[@]}" <<'PY'
 import sys
 import xml.etree.ElementTree as ET
-try:
-    assemblies = ET.parse(sys.argv[1]).getroot().findall("assembly")
-    passed = sum(int(a.get("passed")) for a in assemblies)
-    failed = sum(int(a.get("failed")) + int(a.get("errors", 0)) for a in assemblies)
-    print(f"{passed} passed, {failed} failed")
-except (OSError, ET.ParseError, TypeError):
-    print("0 passed, 1 failed")
+passed = failed = 0
+for path in sys.argv[1:]:
+    try:
+        for a in ET.parse(path).getroot().findall("assembly"):
+            passed += int(a.get("passed"))
+            failed += int(a.get("failed")) + int(a.get("errors", 0))
+    except (OSError, ET.ParseError, TypeError):
+        failed += 1
+print(f"{passed} passed, {failed} failed")
 PY
 exit $rc

@@ -53,6 +53,10 @@ CONF
   stop)
     [ -s "$dir/nginx/nginx.pid" ] && kill "$(cat "$dir/nginx/nginx.pid")" 2>/dev/null || true
     [ -s "$dir/fastcgi.pid" ] && kill "$(cat "$dir/fastcgi.pid")" 2>/dev/null || true
+    # A new start needs the ports free: wait until both have gone.
+    for pidfile in "$dir/nginx/nginx.pid" "$dir/fastcgi.pid"; do
+      while [ -s "$pidfile" ] && kill -0 "$(cat "$pidfile")" 2>/dev/null; do sleep 0.25; done
+    done
     rm -f "$dir/fastcgi.pid" ;;
   *) echo "usage: $0 start|stop [DIR]"; exit 2 ;;
 esac
