@@ -16,11 +16,9 @@ work=$(mktemp -d)
 # The web root, copied as the tests write into it (login.xml, uploads); the web site serves the copy.
 export SELSANO_WEB_ROOT="$work/web"
 
-# The campaign processor's settings under c:\scripts4, which Mono maps to ./c:/scripts4 of the working folder.
-mkdir -p "$work/c:/scripts4"
-printf '%s' "$SELSANO_WEB_ROOT" > "$work/c:/scripts4/config.txt"
-[ -f 002_SelsanoCampaignProcessor/CampaignProcessor.config ] && cp 002_SelsanoCampaignProcessor/CampaignProcessor.config "$work/c:/scripts4/"
-# xunit runs each test assembly in the assembly's own folder: there, c: points at the same settings.
+# The campaign processor's settings under c:\scripts4, which Mono maps to ./c:/scripts4 of the working folder: the
+# web host's start lays them out in $work. xunit runs each test assembly in the assembly's own folder: there, c:
+# points at the same settings.
 for dir in $(dirname $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll')); do rm -rf "$dir/c:" && ln -s "$work/c:" "$dir/c:"; done
 
 # The directory and back office stand-ins.
