@@ -6,7 +6,8 @@ set -eu
 dir=$(cd "${2:-$(dirname "$0")/bin/Debug/net48}" && pwd)
 case "$1" in
   start)
-    mono-service -l:"$dir/imdb.lock" -d:"$dir" "$dir/Selsano.IMDB.Service.exe"
+    # Mono's default (preemptive) thread suspend lets the LDAP client's reader thread crash the service as it ends.
+    MONO_THREADS_SUSPEND=hybrid mono-service -l:"$dir/imdb.lock" -d:"$dir" "$dir/Selsano.IMDB.Service.exe"
     for i in $(seq 40); do [ -s "$dir/imdb.lock" ] && break; sleep 0.25; done
     sleep 2 ;;
   stop)
