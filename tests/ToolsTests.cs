@@ -76,6 +76,10 @@ namespace Selsano.Tests
             Assert.NotEqual("old", adminPass);
             Assert.Equal(48, adminPass.Length);
             Assert.Equal("old", doc.SelectSingleNode("//login[@role='user']/@pass").Value);
+
+            Tool.Run("evdano.exe", "Secret78", dir, "\n");
+            doc.Load(login);
+            Assert.NotEqual(adminPass, doc.SelectSingleNode("//login[@role='admin']/@pass").Value);
         }
     }
 }

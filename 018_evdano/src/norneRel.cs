@@ -128,7 +128,7 @@ namespace evdano
 		{
 			byte[] buffer = Encoding.ASCII.GetBytes(str);
 			SHA384 hashSHA384 = SHA384.Create();
-			byte[] hashHode = hashSHA384.ComputeHash(buffer, 0, buffer.Length - 1);
+			byte[] hashHode = hashSHA384.ComputeHash(buffer, 0, buffer.Length);
 			for (int i = 0; i < hashHode.Length; i++)
 			{
 				int capat = hashHode[i];

@@ -54,6 +54,7 @@ namespace Selsano.Web.Tests
             {
                 Assert.Equal(TrialMessage(), browser.Open("index.aspx").Text("lblError"));
                 Assert.Equal("index.aspx", browser.LogIn("admin", "Wrong4321").Page);
+                Assert.Equal("index.aspx", browser.LogIn("admin", "Admin4322").Page);
                 Assert.Equal("CampStatus.aspx", browser.LogIn("admin", WebSite.AdminPassword).Page);
             }
         }

@@ -151,7 +151,7 @@ namespace quameBex.Users
 
             System.Security.Cryptography.SHA384 sha384 = System.Security.Cryptography.SHA384.Create();
 
-            byte[] sha384Bytes = sha384.ComputeHash(bin, 0, bin.Length - 1);
+            byte[] sha384Bytes = sha384.ComputeHash(bin, 0, bin.Length);
             for (int i = 0; i < sha384Bytes.Length; i++)
             {
                 int j = sha384Bytes[i];
