@@ -100,25 +100,25 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
             iPosNext = content.IndexOf("</FONT>", iPos + 1);
             
 
-            txtTitle.Text = content.Substring(iPos + 9, iPosNext - iPos - 9);
+            txtTitle.Text = HttpUtility.HtmlDecode(content.Substring(iPos + 9, iPosNext - iPos - 9));
             lblCntTitle.Text = (maxLineTitel - txtTitle.Text.Length).ToString();
            
             iPos = content.IndexOf("size=\"2\">", iPosNext + 1);
             iPosNext = content.IndexOf("</FONT>", iPos + 1);
 
-            txtFirst.Text = content.Substring(iPos + 9, iPosNext - iPos - 9);
+            txtFirst.Text = HttpUtility.HtmlDecode(content.Substring(iPos + 9, iPosNext - iPos - 9));
             lblCnt1.Text = (maxLineRegular - txtFirst.Text.Length).ToString();
 
             iPos = content.IndexOf("size=\"2\">", iPosNext + 1);
             iPosNext = content.IndexOf("</FONT>", iPos + 1);
 
-			txtSecond.Text = content.Substring(iPos + 9, iPosNext - iPos - 9);
+			txtSecond.Text = HttpUtility.HtmlDecode(content.Substring(iPos + 9, iPosNext - iPos - 9));
             lblCnt2.Text = (maxLineRegular - txtSecond.Text.Length).ToString();
 
             iPos = content.IndexOf("size=\"2\">", iPosNext + 1);
             iPosNext = content.IndexOf("</FONT>", iPos + 1);
 
-            txtLink.Text = content.Substring(iPos + 9, iPosNext - iPos - 9);
+            txtLink.Text = HttpUtility.HtmlDecode(content.Substring(iPos + 9, iPosNext - iPos - 9));
             lblCntLink.Text = (maxLineRegular - txtLink.Text.Length).ToString();
         }
     }
@@ -148,10 +148,10 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
 
         string content = "";
             content = System.IO.File.ReadAllText(Server.MapPath("./res/AdWordTempl.htm"));
-        content = content.Replace("{%TITLE%}", txtTitle.Text);
-        content = content.Replace("{%FIRST%}", txtFirst.Text);
-        content = content.Replace("{%SECOND%}", txtSecond.Text);
-        content = content.Replace("{%LINK%}", txtLink.Text);
+        content = content.Replace("{%TITLE%}", HttpUtility.HtmlEncode(txtTitle.Text));
+        content = content.Replace("{%FIRST%}", HttpUtility.HtmlEncode(txtFirst.Text));
+        content = content.Replace("{%SECOND%}", HttpUtility.HtmlEncode(txtSecond.Text));
+        content = content.Replace("{%LINK%}", HttpUtility.HtmlEncode(txtLink.Text));
         
         System.IO.File.WriteAllText(physicalPath, content);
         string script = "window.opener.location.href='AdsetProperties.aspx'; window.close();";

@@ -368,6 +368,10 @@ namespace Selsano.Wizard.Tests
                 b.Open("FormAdwPopup.aspx?itemId=1");
                 Assert.Equal("Until Sunday", b.Value("txtSecond"));
                 Assert.Equal("14", b.Text("lblCntTitle"));
+
+                Wizard.WriteTextAd(b.Open("AdsetProperties.aspx"), 1, "Socks & shoes");
+                Assert.Contains(">Socks &amp; shoes</FONT>", File.ReadAllText(WebSite.PathOf("Banners/" + ad.Name)));
+                Assert.Equal("Socks & shoes", b.Open("FormAdwPopup.aspx?itemId=1").Value("txtTitle"));
             }
         }
 
