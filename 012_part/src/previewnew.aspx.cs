@@ -138,8 +138,8 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
         catch (Exception ex)
         {
             logger.Error("Was not able to display popup: ", ex);
-            Response.Write("<br><br>ex=" + ex.ToString() +
-                " <br><br>" + ex.Message.ToString());
+            Response.Write(HtmlMessageTemplates.GetCriticErrorMessage("No Preview Avaible",
+                "The preview could not be built. Try again; if the problem returns, call technical support."));
         }
     }
 

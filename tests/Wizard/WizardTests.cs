@@ -514,6 +514,19 @@ namespace Selsano.Wizard.Tests
                 Assert.Contains("This is a test mail", preview);
                 Assert.Contains("<a href='http://shop.example/spring' target='_blank' title='Click to navigate'><img src='Banners/" + banner + "' border='0'></a>", preview);
                 Assert.Equal(Encoding.ASCII.GetString(Wizard.Banner(banner)), b.Open("Banners/" + banner).Html);
+
+                string template = WebSite.PathOf("mails/TestMail2.htm");
+                File.Move(template, template + ".away");
+                try
+                {
+                    preview = b.Open("previewnew.aspx").Html;
+                    Assert.Contains("The preview could not be built.", preview);
+                    Assert.DoesNotContain("TestMail2.htm", preview);
+                }
+                finally
+                {
+                    File.Move(template + ".away", template);
+                }
             }
         }
     }
