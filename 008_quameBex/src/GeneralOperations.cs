@@ -27,6 +27,11 @@ public class GeneralOperations
         // the function should return image
         int i = str.LastIndexOf('.');
         int j = str.LastIndexOf('\\');
+        if (i <= j)
+        {
+            // no extension: the dot (if any) is in a directory part
+            i = str.Length;
+        }
         return str.Substring(j + 1, i - j - 1);
 
     }
