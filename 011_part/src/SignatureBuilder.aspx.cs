@@ -55,8 +55,8 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
 
     protected void btnSaveAndClose_Click(object sender, EventArgs e)
     {
-        Save();
-        this.RegisterStartupScript("xcvxc", "<script type='text/javascript'>window.close();</script>");
+        if (Save())
+            this.RegisterStartupScript("xcvxc", "<script type='text/javascript'>window.close();</script>");
     }
     protected void btnLoad_Click(object sender, EventArgs e)
     {
@@ -77,7 +77,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         }
     }
 
-    private void Save()
+    private bool Save()
     {
         var pathToTemplate = MapPath(SignatureTemplateXSLFile);
         var template = "";
@@ -104,7 +104,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
             {
                 logger.Error("Cannot read default xsl template.", ex);
                 lblErrorReport.Text = "Error saving data. Cannot load template. Data not saved.";
-                return;
+                return false;
             }
         }
         else
@@ -123,7 +123,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
             logger.Debug(template);
             logger.Error("Cannot parse the generated xsl document.", ex);
             lblErrorReport.Text = "Error saving data. You have some invalid chars in signature string. Please corect this and try to save again.";
-            return;
+            return false;
         }
 
         try
@@ -140,7 +140,9 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         {
             logger.Error("Can\'t write the signature to file.", ex);
             lblErrorReport.Text = "Error saving data. Cannot save template. Changes not saved.";
+            return false;
         }
+        return true;
     }
 
     private void LoadSig()

@@ -151,6 +151,7 @@ namespace Selsano.Signature.Tests
                 browser.Submit("btnSaveChanges", ("txtSignatureXsl", Line("", "Sales & Marketing")));
                 Assert.StartsWith("Error saving data. You have some invalid chars", browser.Text("lblErrorReport"));
                 Assert.Equal(stored, File.ReadAllText(Stylesheet));
+                Assert.DoesNotContain("window.close();", browser.Submit("btnSaveAndClose", ("txtSignatureXsl", Line("", "Sales & Marketing"))).Html);
 
                 browser.Submit("btnSaveAndClose", ("txtSignatureXsl", Line("", "Sales&nbsp;&amp; Marketing<br>Europe")));
                 Assert.Contains("window.close();", browser.Html);
