@@ -131,7 +131,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
             var pathToXsl = MapPath(SignatureXSLFile);
 
             var fi = new FileInfo(pathToXsl);
-            if (fi.IsReadOnly)
+            if (fi.Exists && fi.IsReadOnly)
                 fi.IsReadOnly = false;
 
             File.WriteAllText(pathToXsl, template);
@@ -380,7 +380,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
             }
         }
 
-        if (content.IndexOf("<xsl") > -1)
+        if (content.IndexOf("[@name='") > -1)
         {
             var posStart = content.IndexOf("[@name='");
             if (posStart > -1) posStart = posStart + 8;
