@@ -85,13 +85,13 @@ public partial class UsersManagementP : System.Web.UI.Page, IRequiresSessionStat
             if (newUserPassword != "")
             {
                 um.Reset(UserType.User, "", newUserPassword);
-                sRet = "User's pass saved.<br />";
+                sRet += "User's pass saved.<br />";
             }
         }
         catch (Exception ex)
         {
             resultUser = false;
-            sRet = ex.Message;
+            sRet += ex.Message;
             logger.Error("Error saving user's password", ex);
         }
 
