@@ -63,6 +63,8 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
 
     private void PopulateFields()
     {
+        if (AdSet == null)
+            return;
 
         int adId = -1;
         string adName = "";
