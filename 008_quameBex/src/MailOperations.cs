@@ -41,9 +41,11 @@ public class MailOperations
   public static void SendMail(MailMessage msg)
   {
     SelsanoConfigurationInfo ai = AdminOperations.Configuration;
-    SmtpClient mailer = new SmtpClient();
-    mailer.Host = ai.SmtpServer;
-    mailer.Send(msg);
+    using (SmtpClient mailer = new SmtpClient())
+    {
+      mailer.Host = ai.SmtpServer;
+      mailer.Send(msg);
+    }
   }
 
   public static void AddAttachments(AdsetInfo ad,MailMessage mail)
