@@ -98,6 +98,8 @@ namespace Selsano.Tests
             string plain = CampaignLogic.GetRedirectionLink("http://shop.example/a?b=1", 9, 4, "http://stats.example/", false);
             Assert.Equal("http://stats.example/Redirect.aspx?cid=9&camp=4&til=" + HttpUtility.UrlEncode("http://shop.example/a?b=1"), plain);
 
+            Assert.Equal("https://stats.example/Redirect.aspx?cid=9&camp=4&til=" + HttpUtility.UrlEncode("http://shop.example/"),
+                CampaignLogic.GetRedirectionLink("http://shop.example/", 9, 4, "https://stats.example", false));
             Assert.Equal("mailto:sales@shop.example", CampaignLogic.GetRedirectionLink("mailto:sales@shop.example", 9, 4, "stats.example", true));
             Assert.Equal("http://shop.example/", CampaignLogic.GetRedirectionLink("http://shop.example/", 9, 4, "", true));
         }

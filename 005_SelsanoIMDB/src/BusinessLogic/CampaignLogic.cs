@@ -178,7 +178,7 @@ namespace Selsano.IMDB.BusinessLogic
             statisticsWebsiteUrl = statisticsWebsiteUrl.Trim();
             if (!originalLink.ToLower().StartsWith("http:")) return redirLink;
 
-            if (!statisticsWebsiteUrl.ToLower().StartsWith("http://")) statisticsWebsiteUrl = "http://" + statisticsWebsiteUrl;
+            if (!statisticsWebsiteUrl.ToLower().StartsWith("http://") && !statisticsWebsiteUrl.ToLower().StartsWith("https://")) statisticsWebsiteUrl = "http://" + statisticsWebsiteUrl;
             if (!statisticsWebsiteUrl.EndsWith("/")) statisticsWebsiteUrl = statisticsWebsiteUrl + "/";
 
             if (enableRedirectEncoding)
