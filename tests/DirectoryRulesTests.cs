@@ -29,6 +29,20 @@ namespace Selsano.Tests
         }
 
         [Fact]
+        public void SignatureDocumentsHoldTheSendersDirectoryValues()
+        {
+            var directory = new ActiveDirectoryServices("127.0.0.1:3389/dc=selsano,dc=example", "cn=admin,dc=selsano,dc=example", "secret");
+            DynamicField[] fields = { Field("Blank", " "), Field("Web", "wWWHomePage"), Field("Phone", "telephoneNumber") };
+
+            XmlDocument doc = new QueryItem(fields, "ann@selsano.example").CreateSignatureDocument(directory, true);
+            Assert.Equal("", doc.SelectSingleNode("/UserData/DynamicField[@name='Web']/@value").Value);
+            Assert.Equal("+1 555 0100", doc.SelectSingleNode("/UserData/DynamicField[@name='Phone']/@value").Value);
+
+            doc = new QueryItem(fields, "ann@selsano.example").CreateSignatureDocument(directory);
+            Assert.Equal("+1 555 0100", doc.SelectSingleNode("/UserData/DynamicField[@name='telephoneNumber']/@Value").Value);
+        }
+
+        [Fact]
         public void CsvFilterStoreReadsAddressesAndDomainsAndSearchesByPattern()
         {
             string csv = Path.Combine(Tool.NewFolder(), "GlobalFilterItems.csv");

@@ -64,6 +64,8 @@ namespace Selsano.IMDB.Parser
 
             foreach (DynamicField df in fields)
             {
+                // A blank field has no property to query; ParseDynamicField would throw on it.
+                if (df.Value == null || df.Value.Trim() == "") continue;
                 string[] messy = ParseDynamicField(df);
 
                 foreach (string f in messy)
@@ -132,7 +134,7 @@ namespace Selsano.IMDB.Parser
 							switch (prop1)
 							{
 								case "wwwhomepage":
-									propValue		= (propValue.ToLower().StartsWith("http://") || propValue.ToLower().StartsWith("https://")) ? 
+									propValue		= (propValue == string.Empty || propValue.ToLower().StartsWith("http://") || propValue.ToLower().StartsWith("https://")) ? 
 														propValue : "http://" + propValue;
 									break;
 								default:
@@ -351,9 +353,9 @@ namespace Selsano.IMDB.Parser
 
 			if (m_ads == null) throw(new Exception("Null ActiveDirectoryServices object. Cannot query Active Directory."));
 
-			// Each call is its own directory query for one property, with the name passed as
-			// given, not lowercased.
-			return m_ads.GetUserInfoByEmail(this.userEmail, new string[] {property}).Properties[property].Trim();
+			// Each call is its own directory query for one property; its value is read by
+			// lowercase key, as the other overload reads ui.Properties.
+			return m_ads.GetUserInfoByEmail(this.userEmail, new string[] {property}).Properties[property.ToLower()].Trim();
         }
         
         private XmlDocument CreateXmlDocument()
