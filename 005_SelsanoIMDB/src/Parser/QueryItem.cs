@@ -19,10 +19,10 @@ namespace Selsano.IMDB.Parser
 		// Using C# 2.0 Rule: all not created references have a default value of null.
 		protected DynamicField[] m_df;
 		/// <summary>
-		/// Shared by every instance: the one-argument CreateSignatureDocument stores its directory
-		/// connection here and Transform reads it, so the last caller's connection wins.
+		/// The one-argument CreateSignatureDocument stores its directory connection here and
+		/// Transform reads it.
 		/// </summary>
-		protected static ActiveDirectoryServices m_ads;
+		protected ActiveDirectoryServices m_ads;
 
 		protected string userEmail;
 
