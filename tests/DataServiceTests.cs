@@ -6,6 +6,7 @@ using System.Threading;
 using System.Xml;
 using Selsano.IMDB;
 using Selsano.IMDB.Client;
+using Selsano.IMDB.Client.Signatures;
 using Selsano.IMDB.DataProviders;
 using Xunit;
 
@@ -285,6 +286,14 @@ namespace Selsano.Tests
             Assert.True(DataService.Remote<ILicensingServices>().IsInDemoMode(out daysLeft));
             imdb.DeleteCampaign(id);
             imdb.DeleteCampaign(id + 1);
+        }
+
+        [Fact]
+        public void SignatureSchemaReachesItsClients()
+        {
+            SignatureSchema schema = DataService.Remote<ISignatureService>().GetSignatureSchema();
+            Assert.Equal("\"Tel: \" + telephoneNumber", schema.DynamicFields.Single(f => f.Label == "Phone").Value);
+            Assert.Equal(3, schema.Signatures.Single().lineGroup[1].MaxOccurences);
         }
     }
 }

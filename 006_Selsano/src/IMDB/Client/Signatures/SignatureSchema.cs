@@ -63,10 +63,12 @@ namespace Selsano.IMDB.Client.Signatures
     public struct SignatureTemplate
     {
         private LineGroup[] lg_arr;
+        [NonSerialized]
         private XmlNode xmlNode;
 
         /// <summary>
-        /// Keeps the source node so Clone can re-parse the groups from it.
+        /// Keeps the source node so Clone can re-parse the groups from it. The node is not
+        /// serialized, so a copy that a client receives has its groups but no node to clone from.
         /// </summary>
         public SignatureTemplate(XmlNode st)
         {
