@@ -255,6 +255,26 @@ namespace Selsano.Tests
             Assert.Contains("Saved on interval", File.ReadAllText(store.StorePath));
             Assert.True(LicenseUtils.Activator.LeftDemoSecondsValue() <= before - 1);
         }
+
+        [Fact]
+        public void Store_KeepsADamagedFileThatItStartsOn()
+        {
+            string path = Path.Combine(Tool.NewFolder(), "SelsanoStore.xml");
+            const string damaged = "<SelsanoStore><Campaigns><id>1</id><name>Precious";
+            File.WriteAllText(path, damaged);
+            // A store of its own, started and stopped as the service does, in an application domain of its own.
+            AppDomain domain = AppDomain.CreateDomain("damaged store", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("path", path);
+            domain.DoCallBack(StartAndStopStore);
+            AppDomain.Unload(domain);
+            Assert.Contains(Directory.GetFiles(Path.GetDirectoryName(path)), f => File.ReadAllText(f) == damaged);
+        }
+
+        private static void StartAndStopStore()
+        {
+            XmlDataProvider.Configure(new ConfigurationData { XMLStorePath = (string)AppDomain.CurrentDomain.GetData("path"), SaveInterval = TimeSpan.FromSeconds(1) });
+            XmlDataProvider.ShutDown();
+        }
     }
 
     /// <summary>

@@ -477,8 +477,9 @@ namespace Selsano.IMDB.DataProviders
         }
 
         /// <summary>
-        /// A missing file leaves the store empty. A read error is logged, and the store keeps
-        /// whatever ReadXml managed to load before the error.
+        /// A missing file leaves the store empty. A read error is logged, the damaged file is
+        /// copied to a ".damaged" file beside it, and the store keeps whatever ReadXml managed to
+        /// load before the error.
         /// </summary>
         static void ReadDataFromfile()
         {
@@ -504,6 +505,9 @@ namespace Selsano.IMDB.DataProviders
                 catch (Exception ex)
                 {
                     logger.Error("Failed to read data from file: " + ex.Message, ex);
+                    // The backup thread saves the store over the file: keep the damaged file first.
+                    file.Close();
+                    File.Copy(fileName, fileName + ".damaged", true);
                 }
                 finally
                 {
