@@ -1596,14 +1596,17 @@ namespace Selsano.IMDB.DataProviders
 
         public void UpdateAd(AdInfo ad)
         {
-            SelsanoStore.AdsRow adRow = data.Ads.FindByid(ad.ID);
+            lock (data)
+            {
+                SelsanoStore.AdsRow adRow = data.Ads.FindByid(ad.ID);
 
-            adRow.BeginEdit();
+                adRow.BeginEdit();
 
-            adRow.bannerType = (int)ad.AdType;
-            adRow.name = ad.Name;
+                adRow.bannerType = (int)ad.AdType;
+                adRow.name = ad.Name;
 
-            adRow.EndEdit();
+                adRow.EndEdit();
+            }
         }
 
         public void DeleteAd(int adId)
