@@ -74,6 +74,9 @@ namespace Selsano.IMDB.Service
             catch (Exception ex)
             {
                 logger.Error("Failed to initialize IMDB: ", ex);
+                // The service does not start: stop the store's threads, which would keep the process alive.
+                XmlDataProvider.ShutDown();
+                throw;
             } 
         }
  
