@@ -87,8 +87,9 @@ namespace Selsano.IMDB.Service
                     CommitInstall(guid);
                     base.Commit(savedState);
                 }
-                catch
+                catch (Exception exc)
                 {
+                    throw new InstallException(exc.Message, exc);
                 }
             }
             else
@@ -283,7 +284,7 @@ namespace Selsano.IMDB.Service
             AdInfo adinfo = new AdInfo();
             adinfo.AdType = BannerTypes.EmbededBanner;
             adinfo.Name = this.defaultBanner;
-            cservices.CreateAd(adinfo);
+            adinfo = cservices.CreateAd(adinfo);
 
             
             this.Context.LogMessage(string.Format("CreateDefaultCampaign: Complete"));
@@ -291,7 +292,7 @@ namespace Selsano.IMDB.Service
             this.Context.LogMessage(string.Format("CreateDefaultCampaign: Create default adSetInfo..."));
 
             //Create Default AdSet
-            AdInfo tempAdInfo = cservices.GetAd(1);
+            AdInfo tempAdInfo = cservices.GetAd(adinfo.ID);
             AdsetInfo adSetInfo = new AdsetInfo();
             adSetInfo.AdPosition = AdPositions.Bottom;
             adSetInfo.BannerType = BannerTypes.EmbededBanner;
@@ -369,9 +370,11 @@ namespace Selsano.IMDB.Service
             {
                 sti.Arguments = argv;
             }
-            p = Process.Start(sti);
-            p.WaitForExit();
-            return p.ExitCode;
+            using (p = Process.Start(sti))
+            {
+                p.WaitForExit();
+                return p.ExitCode;
+            }
         }
         private int RunIt(string workingFolder, string fileName)
         {
