@@ -90,7 +90,6 @@ public static class IMDBFactory
     /// <summary>
     /// Return an instance of the signature services of the IMDB.
     /// </summary>
-    [Obsolete("This function is not working because the SignatureSchema is not serializable")]
     public static ISignatureService SignatureService
     {
         get
