@@ -104,10 +104,12 @@ public partial class Admin : System.Web.UI.Page
             // inside the res folder.
             string bannerPath = Path.GetFullPath(Path.Combine(resFolder, bannerFileName));
             // Empty, "." and ".." names are rejected, as is a path equal to the folder itself, so
-            // the upload only ever lands on a file directly under res.
+            // the upload only ever lands on a file directly under res. As on the banner upload, only
+            // .gif, .jpeg and .jpg files are taken.
             if (bannerFileName != "" && bannerFileName != "." && bannerFileName != ".."
                 && bannerPath.StartsWith(resFolder, StringComparison.OrdinalIgnoreCase)
-                && bannerPath.Length > resFolder.Length)
+                && bannerPath.Length > resFolder.Length
+                && Array.IndexOf(new string[] { ".gif", ".jpeg", ".jpg" }, Path.GetExtension(bannerFileName).ToLower()) >= 0)
             {
                 fupDefBanner.SaveAs(bannerPath);
                 txtDefBanner.Text = bannerFileName;
