@@ -78,11 +78,13 @@ public partial class Admin : System.Web.UI.Page
     }
 
     /// <summary>
-    /// Once a positive customer id is shown, the field becomes read-only.
+    /// Once a positive customer id is shown, the field becomes read-only. A blank or non-numeric
+    /// id left by a failed save keeps it editable.
     /// </summary>
     void Admin_PreRender(object sender, EventArgs e)
     {
-        if (Convert.ToInt32(txtCustomerId.Text) > 0)
+        int customerId;
+        if (int.TryParse(txtCustomerId.Text, out customerId) && customerId > 0)
         {
             txtCustomerId.ReadOnly = true;
         }

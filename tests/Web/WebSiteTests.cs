@@ -169,6 +169,31 @@ namespace Selsano.Web.Tests
         }
 
         [Fact]
+        public void Settings_SaveNoDefaultBannerOfAnotherTypeAndKeepABlankCustomerIdOnThePage()
+        {
+            SelsanoConfigurationInfo before = services.GetGlobalConfiguration();
+            try
+            {
+                using (var browser = new Browser())
+                {
+                    browser.LogIn("admin", WebSite.AdminPassword).Open("Admin.aspx");
+                    browser.Submit("btnApply", ("fupDefBanner", new Upload("default-banner.png", new byte[10])));
+                    Assert.False(File.Exists(WebSite.PathOf("res/default-banner.png")));
+                    Assert.Equal(before.DefaultBanner, services.GetGlobalConfiguration().DefaultBanner);
+
+                    browser.Open("Admin.aspx").Submit("btnApply", ("txtCustomerId", ""));
+                    Assert.Equal(System.Net.HttpStatusCode.OK, browser.Status);
+                    Assert.Equal("Admin.aspx", browser.Page);
+                }
+            }
+            finally
+            {
+                services.SetGlobalConfiguration(before);
+                File.Delete(WebSite.PathOf("res/default-banner.png"));
+            }
+        }
+
+        [Fact]
         public void Settings_RefuseAnUnsignedLicenceAndShowNoLicenceCountInTheTrial()
         {
             using (var browser = new Browser())
