@@ -32,5 +32,6 @@
     <p><label>Licence file:</label> <asp:FileUpload ID="idLicenceUpdate" runat="server" /></p>
     <p><asp:Button ID="btnApply" runat="server" Text="Apply" OnClick="btnApply_Click" />
        <asp:Button ID="btnUpdateList" runat="server" Text="Global filters" OnClick="btnUpdateList_Click" /></p>
+    <p><asp:Label ID="lblError" runat="server" CssClass="demo" /></p>
     <p><a href="UsersManagement.aspx">Users</a> | <a href="SignatureBuilder.aspx" target="_blank">Signature</a></p>
 </asp:Content>

@@ -174,11 +174,12 @@ public partial class Admin : System.Web.UI.Page
             AdminOperations.Configuration = info;
             // The new culture takes effect from the next request, when InitializeCulture reads it.
             Application["Culture"] = ddlLang.SelectedValue;
-            Response.Redirect("CampStatus.aspx");
+            Response.Redirect("CampStatus.aspx", false);
         }
         catch (Exception ex)
         {            
             logger.Error("Failed to set configuration: ", ex);
+            lblError.Text = "The settings could not be saved.";
         }
     }
 

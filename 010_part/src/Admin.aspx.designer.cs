@@ -99,4 +99,9 @@ public partial class Admin {
     /// btnUpdateList control.
     /// </summary>
     protected global::System.Web.UI.WebControls.Button btnUpdateList;
+    
+    /// <summary>
+    /// lblError control.
+    /// </summary>
+    protected global::System.Web.UI.WebControls.Label lblError;
 }
