@@ -184,8 +184,12 @@ public partial class TestEMail : BaseWebPage
                 if (CampaignAd.BannerType == BannerTypes.EmbededBanner)
                     MailOperations.AddAttachments(CampaignAd, msg);
                 MailOperations.SendMail(msg);
+                lblStatus.Text = Resources.MultiLang.EMailTestSuccess;
             }
-            lblStatus.Text = Resources.MultiLang.EMailTestSuccess;
+            else
+            {
+                lblStatus.Text = Resources.MultiLang.EMailTestFailure;
+            }
         }
         catch (Exception ex)
         {

@@ -470,6 +470,7 @@ namespace Selsano.Wizard.Tests
                     Assert.Equal("TestEMail.aspx", b.Submit("btnCont").Page);
 
                     int mails = Directory.GetFiles(mailbox).Length;
+                    Assert.Equal("The test e-mail could not be sent.", b.Submit("btnSend", ("txtEMail", "")).Text("lblStatus"));
                     Assert.Equal("The test e-mail was sent.", b.Submit("btnSend", ("txtEMail", "bob@selsano.example")).Text("lblStatus"));
                     Assert.Equal(mails + 1, Directory.GetFiles(mailbox).Length);
                     string mail = File.ReadAllText(Directory.GetFiles(mailbox).OrderBy(File.GetLastWriteTimeUtc).Last());
