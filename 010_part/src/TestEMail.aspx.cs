@@ -137,7 +137,7 @@ public partial class TestEMail : BaseWebPage
 
     void GoNext()
     {
-        Response.Redirect("CampStatus.aspx");
+        Response.Redirect("CampStatus.aspx", false);
     }
 
     void CreateOrUpdateCampaign()
