@@ -505,12 +505,12 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
     }
 
     /// <summary>
-    /// Returns null when nothing is selected, which means "no From filter". The default action must
-    /// be stored as a DefaultActions name, or Enum.Parse throws.
+    /// Returns null when nothing is selected or "no filter" is checked, which means "no From filter".
+    /// The default action must be stored as a DefaultActions name, or Enum.Parse throws.
     /// </summary>
     private FilterInfo GetFromFilter()
     {
-        if (lstFromSelected.Items.Count == 0)
+        if (rbNoFilter.Checked || lstFromSelected.Items.Count == 0)
         {
             return null;
         }
@@ -533,7 +533,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
 
     private FilterInfo GetToFilter()
     {
-        if (lstToSelected.Items.Count == 0)
+        if (rbNoFilter.Checked || lstToSelected.Items.Count == 0)
         {
             return null;
         }

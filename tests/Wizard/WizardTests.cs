@@ -428,6 +428,25 @@ namespace Selsano.Wizard.Tests
         }
 
         [Fact]
+        public void FilterEditor_NoFilterSavesTheCampaignWithoutTheFiltersChosenBefore()
+        {
+            using (var b = Wizard.LoggedIn())
+            {
+                string name = Wizard.Define(b);
+                try
+                {
+                    Wizard.SelectRecipient(b.Submit("btnCont"), "bob@selsano.example", "bob@selsano.example");
+                    Assert.Equal("CampStatus.aspx", b.Submit(null, ("filterType", "rbNoFilter")).Submit("btnOK").Page);
+                    Assert.Empty(Wizard.Stored(name).Filters);
+                }
+                finally
+                {
+                    Wizard.Delete(name);
+                }
+            }
+        }
+
+        [Fact]
         public void FilterEditor_OpenedFromTheSettingsSavesTheGlobalFilters()
         {
             FilterInfo[] before = services.GetGlobalFilters();
