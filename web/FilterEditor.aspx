@@ -36,4 +36,5 @@
        <asp:Button ID="btnSave" runat="server" Text="Save" OnClick="btnSave_Click" />
        <asp:Button ID="btnCont" runat="server" Text="Continue" OnClick="btnCont_Click" />
        <asp:ImageButton ID="btnOK" runat="server" AlternateText="OK" OnClick="btnOK_Click" /></p>
+    <p><asp:Label ID="lblError" runat="server" CssClass="demo" /></p>
 </asp:Content>

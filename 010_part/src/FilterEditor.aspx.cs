@@ -615,7 +615,8 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
     /// <summary>
     /// Saves the filters into the session campaign, then creates it when its ID is below 1, or
     /// updates it otherwise. The session campaign is cleared only after a successful store call. On
-    /// failure it is kept so that nothing entered is lost.
+    /// failure it is kept so that nothing entered is lost, and the page stays open with the failure
+    /// shown.
     /// </summary>
     protected void btnOK_Click(object sender, ImageClickEventArgs e)
     {
@@ -640,11 +641,14 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
                     }
 
                     Campaign = null;
-                    Response.Redirect("CampStatus.aspx");
+                    Response.Redirect("CampStatus.aspx", false);
+                    return;
                 }
                 catch (Exception ex)
                 {
                     logger.Error("Campaign save failed: ", ex);
+                    lblError.Text = "Campaign save failed.";
+                    return;
                 }
             }
 

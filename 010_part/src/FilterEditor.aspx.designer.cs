@@ -84,4 +84,9 @@ public partial class FilterEditor {
     /// lstToSelected control.
     /// </summary>
     protected global::System.Web.UI.WebControls.ListBox lstToSelected;
+    
+    /// <summary>
+    /// lblError control.
+    /// </summary>
+    protected global::System.Web.UI.WebControls.Label lblError;
 }
