@@ -217,8 +217,10 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         this.UpdateAddressBook(newAddresses);
         if ((this.idABImport.HasFile
                     && (Path.GetExtension(this.idABImport.FileName).ToLower() == ".csv"))) {
-            StreamReader reader = new StreamReader(this.idABImport.PostedFile.InputStream);
-            string fileData = reader.ReadToEnd();
+            string fileData;
+            using (StreamReader reader = new StreamReader(this.idABImport.PostedFile.InputStream)) {
+                fileData = reader.ReadToEnd();
+            }
             string[] fileAddresses = fileData.Split(slicers);
             this.UpdateAddressBook(fileAddresses);
         }

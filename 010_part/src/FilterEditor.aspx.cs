@@ -578,8 +578,11 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
             try
             {
                 System.IO.Stream strm = tofilterUpload.PostedFile.InputStream;
-                System.IO.StreamReader rdr = new System.IO.StreamReader(strm);
-                string line = rdr.ReadToEnd();
+                string line;
+                using (System.IO.StreamReader rdr = new System.IO.StreamReader(strm))
+                {
+                    line = rdr.ReadToEnd();
+                }
                 string[] emails = line.Split(",\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 // Upload results replace the current search results rather than adding to them.
                 lstAvailableItems.Items.Clear();
