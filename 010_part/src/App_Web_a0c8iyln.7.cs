@@ -779,6 +779,8 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
             }
             catch (Exception x) {
                 logger.Error("Campaign save failed: ", x);
+                this.lblDebug.Text = "Campaign save failed.";
+                return;
             }
         }
         this.Response.Redirect("CampStatus.aspx");
