@@ -66,7 +66,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         // of a different type.
         if (AdSet != null)
         {
-            if (AdSet.Ad1Id != null || AdSet.Ad2Id != null || AdSet.Ad2Id != null)
+            if (AdSet.Ad1Id != null || AdSet.Ad2Id != null || AdSet.Ad3Id != null)
             {
                 lstBannerTypes.Enabled = (AdSet.Ad1Id < 0 && AdSet.Ad2Id < 0 && AdSet.Ad3Id < 0);
             }
