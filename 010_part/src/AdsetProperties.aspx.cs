@@ -68,7 +68,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         {
             if (AdSet.Ad1Id != null || AdSet.Ad2Id != null || AdSet.Ad3Id != null)
             {
-                lstBannerTypes.Enabled = (AdSet.Ad1Id < 0 && AdSet.Ad2Id < 0 && AdSet.Ad3Id < 0);
+                lstBannerTypes.Enabled = !(AdSet.Ad1Id > 0 || AdSet.Ad2Id > 0 || AdSet.Ad3Id > 0);
             }
         }
     }
@@ -592,7 +592,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         SetProperties();
         if (AdSet != null)
         {
-            lstBannerTypes.Enabled = (AdSet.Ad1Id < 0 && AdSet.Ad2Id < 0 && AdSet.Ad3Id < 0);
+            lstBannerTypes.Enabled = !(AdSet.Ad1Id > 0 || AdSet.Ad2Id > 0 || AdSet.Ad3Id > 0);
         }
      }
     protected void btnDelete2_Click(object sender, EventArgs e)
@@ -604,7 +604,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         SetProperties();
         if (AdSet != null)
         {
-            lstBannerTypes.Enabled = (AdSet.Ad1Id < 0 && AdSet.Ad2Id < 0 && AdSet.Ad3Id < 0);
+            lstBannerTypes.Enabled = !(AdSet.Ad1Id > 0 || AdSet.Ad2Id > 0 || AdSet.Ad3Id > 0);
         }
     }
     protected void btnDelete3_Click(object sender, EventArgs e)
@@ -616,7 +616,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
         SetProperties();
         if (AdSet != null)
         {
-            lstBannerTypes.Enabled = (AdSet.Ad1Id < 0 && AdSet.Ad2Id < 0 && AdSet.Ad3Id < 0);
+            lstBannerTypes.Enabled = !(AdSet.Ad1Id > 0 || AdSet.Ad2Id > 0 || AdSet.Ad3Id > 0);
         }
     }
     protected void ImageButton1_Click(object sender, System.Web.UI.ImageClickEventArgs e)

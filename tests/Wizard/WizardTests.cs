@@ -263,6 +263,19 @@ namespace Selsano.Wizard.Tests
             }
         }
 
+        [Fact]
+        public void AdsetProperties_RemovingTheOnlyBannerUnlocksTheBannerType()
+        {
+            string types = "<select[^>]*id=\"\\w*lstBannerTypes\"[^>]*>";
+            using (var b = Wizard.LoggedIn())
+            {
+                Wizard.Define(b);
+                Wizard.UploadAndChoose(Wizard.NewAdset(b), 1);
+                Assert.Contains("aspNetDisabled", Regex.Match(b.Html, types).Value);
+                Assert.DoesNotContain("aspNetDisabled", Regex.Match(b.Submit("btnDelete1").Html, types).Value);
+            }
+        }
+
         private static string Link(string method, params object[] args)
         {
             return (string)typeof(AdsetProperties_).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
