@@ -32,6 +32,16 @@ namespace Selsano.Exchange.Tests
         }
 
         [Fact]
+        public void NewBody_FindsAClosingBodyTagOfMixedCase()
+        {
+            AdsetInfo set = new AdsetInfo { AdPosition = AdPositions.Top, AdsPerMail = 1, BannerType = BannerTypes.EmbededBanner, Ad1LinkUrl = "" };
+
+            string body = processor.GetNewBody(set, EmailBodyType.Html, "<html><Body>Hi</Body></html>");
+
+            Assert.Matches("^<html><Body>.*28FCE90E-9FBC-44da-BBF7-D3997DC20E83.*<div>Hi</div>.*</Body></html>$", body.Replace("\r", "").Replace("\n", ""));
+        }
+
+        [Fact]
         public void TextAds_AreReadFromTheBannersFolderWithTheirLinkOrWithoutTheAnchor()
         {
             string name = Guid.NewGuid().ToString("N") + ".htm";
@@ -51,7 +61,7 @@ namespace Selsano.Exchange.Tests
         }
 
         [Fact]
-        public void Signature_IsAddedBeforeTheBodyEndButNotToRepliesOrForwards()
+        public void Signature_IsAddedBeforeTheBodyEndButNotToRepliesForwardsOrABodyWithoutOne()
         {
             ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();
             SelsanoConfigurationInfo original = Store.SignaturesOn(imdb);
@@ -65,6 +75,11 @@ namespace Selsano.Exchange.Tests
                 MailMessage mail = Mail("Figures", "x-mailer");
                 Assert.True(processor.ProcessMessage(mail));
                 Assert.Matches("^<html><body>Hi<div >&nbsp;</div><div>.*Ann Smith.*Tel: \\+1 555 0100.*</div></body></html>$", mail.Body);
+
+                MailMessage noBodyEnd = Mail("Figures", "x-mailer");
+                noBodyEnd.Body = "Hello Bob";
+                Assert.False(processor.ProcessMessage(noBodyEnd));
+                Assert.Equal("Hello Bob", noBodyEnd.Body);
             }
             finally
             {

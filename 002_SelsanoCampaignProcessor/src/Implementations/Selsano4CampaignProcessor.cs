@@ -290,11 +290,11 @@ namespace Selsano.CampaignProcessor.Implementations
                 EventLog.WriteEntry("soltalor Campaign Processor", "GetChangedBody: Failed to find body start tag - aborting", EventLogEntryType.Warning);
                 return body;
             }
-            // Tries upper-case first, then lower-case.
+            // Tries upper-case first, then any case.
             int bodyEnd = body.LastIndexOf("</BODY");
             if (bodyEnd == -1)
             {
-                bodyEnd = body.LastIndexOf("</body");
+                bodyEnd = body.LastIndexOf("</body", StringComparison.InvariantCultureIgnoreCase);
             }
             if (bodyEnd == -1)
             {
@@ -548,9 +548,14 @@ namespace Selsano.CampaignProcessor.Implementations
             writer.Close();
 
             string body = msg.Body;
-            // Matched case-insensitively via ToLower. If there is no closing body tag, IndexOf
-            // gives -1 and Insert throws.
+            // Matched case-insensitively via ToLower. A body with no closing body tag gets no
+            // signature.
             int bodyEndIndex = body.ToLower().IndexOf("</body>");
+            if (bodyEndIndex == -1)
+            {
+                EventLog.WriteEntry("soltalor Campaign Processor", "ProcessSignature: Failed to find body end tag", EventLogEntryType.Warning);
+                return false;
+            }
 
 
             string sig = transformedSignatureOutput.ToString();
