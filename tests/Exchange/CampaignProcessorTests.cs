@@ -42,6 +42,26 @@ namespace Selsano.Exchange.Tests
         }
 
         [Fact]
+        public void LinkedBanners_AreAddressedAtTheBannerUrlSetting()
+        {
+            ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();
+            SelsanoConfigurationInfo original = imdb.GetGlobalConfiguration();
+            SelsanoConfigurationInfo config = imdb.GetGlobalConfiguration();
+            config.BannerUrl = "http://www.selsano.example/soltalor/Banners/";
+            imdb.SetGlobalConfiguration(config);
+            try
+            {
+                AdsetInfo set = new AdsetInfo { AdPosition = AdPositions.Top, AdsPerMail = 1, BannerType = BannerTypes.LinkedBanner, Ad1Name = "linked.gif", Ad1LinkUrl = "http://shop.example/spring" };
+                Assert.Contains("<a href='http://shop.example/spring' target='_blank'><img src='http://www.selsano.example/soltalor/Banners/linked.gif' border='0'></a>",
+                    processor.GetNewBody(set, EmailBodyType.Html, "Hi"));
+            }
+            finally
+            {
+                imdb.SetGlobalConfiguration(original);
+            }
+        }
+
+        [Fact]
         public void TextAds_AreReadFromTheBannersFolderWithTheirLinkOrWithoutTheAnchor()
         {
             string name = Guid.NewGuid().ToString("N") + ".htm";

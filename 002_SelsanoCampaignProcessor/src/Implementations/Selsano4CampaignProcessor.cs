@@ -35,8 +35,7 @@ namespace Selsano.CampaignProcessor.Implementations
         private const string EmbededBannerTemplateNoLink = "<span><img src='cid:{0}' border='0'></span>";
 
         /// <summary>
-        /// {0} is the click-through link and {1} the absolute image url built from
-        /// LinkedBannersUrl.
+        /// {0} is the click-through link and {1} the image url built from LinkedBannersUrl.
         /// </summary>
         private const string LinkedBannerTemplate = "<a href='{0}' target='_blank'><img src='{1}' border='0'></a>";
         private const string LinkedBannerTemplateNoLink = "<span><img src='{0}' border='0'></span>";
@@ -73,11 +72,15 @@ namespace Selsano.CampaignProcessor.Implementations
         /// and an end tag.
         /// </summary>
         private static readonly string htmlWrapper = "<html><head></head><body>{0}</body></html>";
+        /// <summary>
+        /// The data service's Banner URL setting, the address at which recipients reach the web
+        /// site's banners.
+        /// </summary>
         private string LinkedBannersUrl
         {
             get
             {
-                return "http://localhost/soltalor/Banners/";
+                return ((ICampaignServices)Configuration.IMDBClient).GetGlobalConfiguration().BannerUrl;
             }
         }
 
