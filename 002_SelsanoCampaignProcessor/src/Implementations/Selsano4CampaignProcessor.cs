@@ -343,6 +343,10 @@ namespace Selsano.CampaignProcessor.Implementations
             RegistryKey rkSoltalorKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\dalmeTec");
             string defaultPowerLink = "aHR0cDovL3d3dy5nbG9vcS5jb20=";
             string PowerLink = rkSoltalorKey != null ? rkSoltalorKey.GetValue("PowerLink", defaultPowerLink) as string : defaultPowerLink;
+            if (rkSoltalorKey != null)
+            {
+                rkSoltalorKey.Close();
+            }
             byte[] decoded = Convert.FromBase64String(PowerLink);
             Encoding utf = Encoding.UTF8;
             string PowerLinkUrl = utf.GetString(decoded);
@@ -470,8 +474,8 @@ namespace Selsano.CampaignProcessor.Implementations
                 string bannerPath = AdsFolderPath + adName;
                 try
                 {
-                    // A read failure leaves html empty, so the placeholder is replaced with
-                    // nothing.
+                    // A read failure is logged and leaves html empty, so the placeholder is
+                    // replaced with nothing.
                     html = File.ReadAllText(bannerPath);
                     if (string.IsNullOrEmpty(link))
                     {
@@ -485,7 +489,10 @@ namespace Selsano.CampaignProcessor.Implementations
                         html = html.Replace("{%REAL_LINK%}", link);
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    EventLog.WriteEntry("soltalor Campaign Processor", "GetAdHtml: Error reading text banner file: " + ex.Message, EventLogEntryType.Error);
+                }
             }
             return html;
         }
