@@ -13,6 +13,7 @@ namespace Selsano.DirectoryServices
     public class CSVFilterStore
     {
         private static List<FilterItem> items = new List<FilterItem>();
+        private static readonly object itemsLock = new object();
         private static ILog logger = log4net.LogManager.GetLogger("soltalor.IMDB.DataProviders.CSVFilterStore");
         private static bool isLoaded = false;
 
@@ -52,10 +53,8 @@ namespace Selsano.DirectoryServices
 
             // The list is locked while being replaced, so a concurrent search sees either the old
             // contents or the fully rebuilt list.
-            lock (items)
+            lock (itemsLock)
             {
-                // Locking on the field and then assigning a new list means later callers lock a
-                // different object than a caller already waiting on the old one.
                 items = new List<FilterItem>(allValues.Count);
                 //analize
                 foreach (string value in allValues)
@@ -101,7 +100,7 @@ namespace Selsano.DirectoryServices
         {
             List<FilterItem> ret = new List<FilterItem>();
 
-            lock (items)
+            lock (itemsLock)
             {
                 if (items == null || items.Count == 0) //the filter is empty
                 {
