@@ -26,7 +26,7 @@ internal class CCampaignManager: IDisposable
         // Text that already contains a closing body tag is returned unchanged.
         if (plainText.ToLower().IndexOf("</body") == -1)
         {
-            text = plainText.Replace(" ", "&nbsp;");
+            text = System.Net.WebUtility.HtmlEncode(plainText).Replace(" ", "&nbsp;");
             text = text.Replace("\t", "&nbsp;&nbsp;&nbsp;&nbsp;");
             // This must follow the space replacement, or the space inside "<br />" would become
             // "&nbsp;".
