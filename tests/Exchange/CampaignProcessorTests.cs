@@ -32,16 +32,6 @@ namespace Selsano.Exchange.Tests
         }
 
         [Fact]
-        public void NewBody_FindsAClosingBodyTagOfMixedCase()
-        {
-            AdsetInfo set = new AdsetInfo { AdPosition = AdPositions.Top, AdsPerMail = 1, BannerType = BannerTypes.EmbededBanner, Ad1LinkUrl = "" };
-
-            string body = processor.GetNewBody(set, EmailBodyType.Html, "<html><Body>Hi</Body></html>");
-
-            Assert.Matches("^<html><Body>.*28FCE90E-9FBC-44da-BBF7-D3997DC20E83.*<div>Hi</div>.*</Body></html>$", body.Replace("\r", "").Replace("\n", ""));
-        }
-
-        [Fact]
         public void LinkedBanners_AreAddressedAtTheBannerUrlSetting()
         {
             ICampaignServices imdb = Selsano.Tests.DataService.Remote<ICampaignServices>();

@@ -22,11 +22,6 @@ namespace Selsano.Exchange.Tests
         {
             Assert.Equal("<body>Hi&nbsp;Bob<br />&nbsp;&nbsp;&nbsp;&nbsp;Bye</body>", manager.ConvertPlainTextToHtml("Hi Bob\n\tBye"));
             Assert.Equal("<html><BODY>Hi Bob</BODY></html>", manager.ConvertPlainTextToHtml("<html><BODY>Hi Bob</BODY></html>"));
-        }
-
-        [Fact]
-        public void PlainTextMarkupCharactersAreEncoded()
-        {
             Assert.Equal("<body>1&nbsp;&lt;&nbsp;2&nbsp;&amp;&amp;&nbsp;&lt;b&gt;<br />&quot;x&quot;</body>", manager.ConvertPlainTextToHtml("1 < 2 && <b>\n\"x\""));
         }
     }
