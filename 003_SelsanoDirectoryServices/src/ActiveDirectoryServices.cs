@@ -75,7 +75,6 @@ namespace Selsano.DirectoryServices
                 {
                     logger.WarnFormat("GetUserInfoByEmail() could not find user for mail {0}", email);
                     ui.name = "";
-                    search.Dispose();
                     return ui;
                 }
 
@@ -178,9 +177,6 @@ namespace Selsano.DirectoryServices
                 fi.Value = name;
                 filterItems.Add(fi);
             }
-            results.Dispose();
-            search.Dispose();
-            entry.Dispose();
             return filterItems;
         }
 
