@@ -54,8 +54,8 @@ start_services
 # Mono's LDAP client (under System.DirectoryServices) races its reader thread when a connection closes, and now and
 # then that kills the process (an ObjectDisposedException on the reader thread, or a segmentation fault as the
 # thread ends). Each test project runs in a runner of its own; when the runner, the data service or the web host
-# died under it, the project runs again (up to five times) on freshly started services. A failing test fails each
-# time.
+# died under it, or the runner hung (once seen: at its exit, as Mono unloads the tests' application domain), the
+# project runs again (up to five times) on freshly started services. A failing test fails each time.
 # Whether the process of a pid file runs (a process that died stays a zombie until it is reaped).
 alive() { [ -s "$1" ] && ps -o stat= -p "$(cat "$1")" | grep -q '^[^Z]'; }
 rc=0
@@ -65,11 +65,11 @@ for dll in $(find "$root/tests" -path '*/bin/Debug/net48/*.Tests.dll'); do
     results+=("$work/$name.xml")
     for attempt in 1 2 3 4 5; do
         rm -f "$work/$name.xml"
-        mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe "$dll" -noshadow \
+        timeout 600 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe "$dll" -noshadow \
             -xml "$work/$name.xml"
         result=$?
-        [ -s "$work/$name.xml" ] && alive "$SELSANO_IMDB_DIR/imdb.lock" && alive "$work/fastcgi.pid" && break
-        echo "A process died under $name (attempt $attempt); starting the services again."
+        [ $result -ne 124 ] && [ -s "$work/$name.xml" ] && alive "$SELSANO_IMDB_DIR/imdb.lock" && alive "$work/fastcgi.pid" && break
+        echo "A process died or hung under $name (attempt $attempt); starting the services again."
         stop_services
         start_services
     done
