@@ -111,7 +111,7 @@ public partial class Admin : System.Web.UI.Page
             if (bannerFileName != "" && bannerFileName != "." && bannerFileName != ".."
                 && bannerPath.StartsWith(resFolder, StringComparison.OrdinalIgnoreCase)
                 && bannerPath.Length > resFolder.Length
-                && Array.IndexOf(new string[] { ".gif", ".jpeg", ".jpg" }, Path.GetExtension(bannerFileName).ToLower()) >= 0)
+                && Array.IndexOf(Constants.BannerExtensions, Path.GetExtension(bannerFileName).ToLower()) >= 0)
             {
                 fupDefBanner.SaveAs(bannerPath);
                 txtDefBanner.Text = bannerFileName;

@@ -12,7 +12,7 @@ using quameBex.Users;
 public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.SessionState.IRequiresSessionState
 {
     private SelsanoConfigurationInfo config;
-    private string[] allowedExtensions = new string[] { ".gif", ".jpeg", ".jpg" };
+    private string[] allowedExtensions = Constants.BannerExtensions;
     private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("BannersPreview");
 
     protected CampaignInfo Campaign
