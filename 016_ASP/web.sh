@@ -16,7 +16,7 @@ case "$1" in
   start)
     mkdir -p "$dir/c:/scripts4" "$dir/nginx"
     printf '%s' "$webroot" > "$dir/c:/scripts4/config.txt"
-    [ -f "$root/002_SelsanoCampaignProcessor/CampaignProcessor.config" ] && cp "$root/002_SelsanoCampaignProcessor/CampaignProcessor.config" "$dir/c:/scripts4/"
+    [ -f "$root/Selsano.CampaignProcessor/CampaignProcessor.config" ] && cp "$root/Selsano.CampaignProcessor/CampaignProcessor.config" "$dir/c:/scripts4/"
     cat > "$dir/nginx/nginx.conf" <<CONF
 user root;
 pid $dir/nginx/nginx.pid;

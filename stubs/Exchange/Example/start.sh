@@ -11,6 +11,6 @@ work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 mkdir -p "$work/c:/scripts4"
 printf '%s' "$root/web" > "$work/c:/scripts4/config.txt"
-cp "$root/002_SelsanoCampaignProcessor/CampaignProcessor.config" "$work/c:/scripts4/"
+cp "$root/Selsano.CampaignProcessor/CampaignProcessor.config" "$work/c:/scripts4/"
 cd "$work"
 MONO_IOMAP=all mono "$here/bin/Debug/net48/Exchange.Example.exe" "$@"
