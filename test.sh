@@ -36,16 +36,16 @@ export SELSANO_IMDB_DIR="$work/imdb"
 start_services() {
     cd "$root"
     rm -rf "$SELSANO_IMDB_DIR" "$SELSANO_WEB_ROOT"
-    cp -r 014_SelsanoIMDBService/bin/Debug/net48 "$SELSANO_IMDB_DIR"
+    cp -r Selsano.IMDB.Service/bin/Debug/net48 "$SELSANO_IMDB_DIR"
     cp -r web "$SELSANO_WEB_ROOT"
-    014_SelsanoIMDBService/imdb.sh start "$SELSANO_IMDB_DIR"
+    Selsano.IMDB.Service/imdb.sh start "$SELSANO_IMDB_DIR"
     016_ASP/web.sh start "$work"
     cd "$work"
 }
 stop_services() {
     cd "$root"
     016_ASP/web.sh stop "$work"
-    014_SelsanoIMDBService/imdb.sh stop "$SELSANO_IMDB_DIR"
+    Selsano.IMDB.Service/imdb.sh stop "$SELSANO_IMDB_DIR"
     cd "$work"
 }
 trap 'stop_services; kill "$(cat "$work/ldap/slapd.pid")" "$backoffice" "$smtp"' EXIT

@@ -2,7 +2,7 @@
 # Serves the web site (the web root web/, built by quameBex.csproj into web/bin) as IIS did, with nginx in
 # front of Mono's fastcgi-mono-server4 on 127.0.0.1, at http://localhost:$PORT/soltalor/ :
 #   web.sh start|stop [DIR]    DIR is the host's working folder, default /tmp/selsano-web
-# Start the data service (014_SelsanoIMDBService/imdb.sh start) first. DIR gets c:/scripts4/config.txt (the web
+# Start the data service (Selsano.IMDB.Service/imdb.sh start) first. DIR gets c:/scripts4/config.txt (the web
 # root's path, for the campaign processor) and its CampaignProcessor.config, nginx's files and the host's log.
 # SELSANO_WEB_ROOT serves another copy of the web root.
 set -eu

@@ -278,14 +278,14 @@ namespace Selsano.Tests
     }
 
     /// <summary>
-    /// The data service started by the test command (014_SelsanoIMDBService/imdb.sh), reached over IPC as its
+    /// The data service started by the test command (Selsano.IMDB.Service/imdb.sh), reached over IPC as its
     /// clients reach it.
     /// </summary>
     public class DataServiceOverIpcTests
     {
         private static void Service(string command)
         {
-            Process p = Process.Start("bash", Tool.CheckoutPath("014_SelsanoIMDBService/imdb.sh") + " " + command + " \"" + Environment.GetEnvironmentVariable("SELSANO_IMDB_DIR") + "\"");
+            Process p = Process.Start("bash", Tool.CheckoutPath("Selsano.IMDB.Service/imdb.sh") + " " + command + " \"" + Environment.GetEnvironmentVariable("SELSANO_IMDB_DIR") + "\"");
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
         }
@@ -326,11 +326,11 @@ namespace Selsano.Tests
         public void InstallerAsksForTheCustomerAndEndsWhenTheBackOfficeRefusesActivation()
         {
             string dir = Tool.NewFolder();
-            foreach (string file in System.IO.Directory.GetFiles(Tool.CheckoutPath("014_SelsanoIMDBService/bin/Debug/net48")))
+            foreach (string file in System.IO.Directory.GetFiles(Tool.CheckoutPath("Selsano.IMDB.Service/bin/Debug/net48")))
             {
                 System.IO.File.Copy(file, System.IO.Path.Combine(dir, System.IO.Path.GetFileName(file)));
             }
-            var info = new System.Diagnostics.ProcessStartInfo("bash", Tool.CheckoutPath("014_SelsanoIMDBService/install.sh") + " " + dir)
+            var info = new System.Diagnostics.ProcessStartInfo("bash", Tool.CheckoutPath("Selsano.IMDB.Service/install.sh") + " " + dir)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true

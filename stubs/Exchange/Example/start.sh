@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs the example that plays Exchange Server's part for the store connector (part 004):
 #   start.sh [from] [to]
-# The data service must be running (014_SelsanoIMDBService/imdb.sh start). The campaign processor reads
+# The data service must be running (Selsano.IMDB.Service/imdb.sh start). The campaign processor reads
 # c:\scripts4\config.txt (the web root, no newline) and c:\scripts4\CampaignProcessor.config; under
 # MONO_IOMAP=all they are ./c:/scripts4 of the working folder, laid out here in a folder of its own.
 set -eu
