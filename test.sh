@@ -39,12 +39,12 @@ start_services() {
     cp -r Selsano.IMDB.Service/bin/Debug/net48 "$SELSANO_IMDB_DIR"
     cp -r web "$SELSANO_WEB_ROOT"
     Selsano.IMDB.Service/imdb.sh start "$SELSANO_IMDB_DIR"
-    016_ASP/web.sh start "$work"
+    quameBex/web.sh start "$work"
     cd "$work"
 }
 stop_services() {
     cd "$root"
-    016_ASP/web.sh stop "$work"
+    quameBex/web.sh stop "$work"
     Selsano.IMDB.Service/imdb.sh stop "$SELSANO_IMDB_DIR"
     cd "$work"
 }
