@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 
 namespace evdano
 {
-	class nornerel
+	class Program
 	{
 		const string LOGIN_FILE = "login.xml";
 
