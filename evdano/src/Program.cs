@@ -128,15 +128,15 @@ namespace evdano
 		{
 			byte[] buffer = Encoding.ASCII.GetBytes(str);
 			SHA384 hashSHA384 = SHA384.Create();
-			byte[] hashHode = hashSHA384.ComputeHash(buffer, 0, buffer.Length);
-			for (int i = 0; i < hashHode.Length; i++)
+			byte[] hash = hashSHA384.ComputeHash(buffer, 0, buffer.Length);
+			for (int i = 0; i < hash.Length; i++)
 			{
-				int capat = hashHode[i];
+				int capat = hash[i];
 				capat %= 60;
 				capat += 65;
-				hashHode[i] = (byte)capat;
+				hash[i] = (byte)capat;
 			}
-			return Encoding.ASCII.GetString(hashHode);
+			return Encoding.ASCII.GetString(hash);
 		}
 	}
 }
