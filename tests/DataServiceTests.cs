@@ -313,7 +313,7 @@ namespace Selsano.Tests
         {
             SignatureSchema schema = DataService.Remote<ISignatureService>().GetSignatureSchema();
             Assert.Equal("\"Tel: \" + telephoneNumber", schema.DynamicFields.Single(f => f.Label == "Phone").Value);
-            Assert.Equal(3, schema.Signatures.Single().lineGroup[1].MaxOccurences);
+            Assert.Equal(3, schema.Signatures.Single().LineGroups[1].MaxOccurences);
         }
     }
 }

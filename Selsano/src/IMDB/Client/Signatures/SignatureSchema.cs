@@ -84,7 +84,7 @@ namespace Selsano.IMDB.Client.Signatures
             }
         }
 
-        public LineGroup[] lineGroup
+        public LineGroup[] LineGroups
         {
             get { return lg_arr; }
         }
