@@ -180,23 +180,23 @@ namespace Selsano.IMDB.Client.Signatures
         /// </summary>
         public SignatureSchema Clone()
         {
-            SignatureSchema sb = new SignatureSchema();
-            sb.df = new DynamicField[df.Length];
-            for (int i = 0; i < sb.df.Length; i++)
+            SignatureSchema copy = new SignatureSchema();
+            copy.df = new DynamicField[df.Length];
+            for (int i = 0; i < copy.df.Length; i++)
             {
-                sb.df[i] = df[i];
+                copy.df[i] = df[i];
             }
-            sb.lt = new LineType[lt.Length];
-            for (int i = 0; i < sb.lt.Length; i++)
+            copy.lt = new LineType[lt.Length];
+            for (int i = 0; i < copy.lt.Length; i++)
             {
-                sb.lt[i] = lt[i];
+                copy.lt[i] = lt[i];
             }
-            sb.st = new SignatureTemplate[st.Length];
+            copy.st = new SignatureTemplate[st.Length];
             for (int i = 0; i < st.Length; i++)
             {
-                sb.st[i] = st[i].Clone();
+                copy.st[i] = st[i].Clone();
             }
-            return sb;
+            return copy;
         }
 
     }
