@@ -89,7 +89,7 @@ namespace Selsano.Tests
         {
             config.Domain = "127.0.0.1:3389/dc=selsano,dc=example";
             config.DomainUserName = "cn=admin,dc=selsano,dc=example";
-            config.DomainPasswordName = "secret";
+            config.DomainPassword = "secret";
         }
 
         /// <summary>

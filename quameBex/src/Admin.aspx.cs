@@ -158,7 +158,7 @@ public partial class Admin : System.Web.UI.Page
             if (txtDomainUserPassword.Text.Trim() != String.Empty)
             {
 
-                info.DomainPasswordName = txtDomainUserPassword.Text;
+                info.DomainPassword = txtDomainUserPassword.Text;
             }
             info.BannerUrl = txtBannerURL.Text.Trim();
             info.MailFromAddress = txtMailFrom.Text.Trim();
@@ -201,7 +201,7 @@ public partial class Admin : System.Web.UI.Page
 
         txtADDomain.Text = info.Domain;
         txtDomainUserName.Text = info.DomainUserName;
-        txtDomainUserPassword.Text = info.DomainPasswordName;
+        txtDomainUserPassword.Text = info.DomainPassword;
 
         txtMailFrom.Text = info.MailFromAddress;
 

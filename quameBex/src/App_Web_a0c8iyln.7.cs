@@ -184,7 +184,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
             configuration = AdminOperations.Configuration;
             domain = configuration.Domain;
             domainUserName = configuration.DomainUserName;
-            domainPasswordName = configuration.DomainPasswordName;
+            domainPasswordName = configuration.DomainPassword;
             searchFilter = this.idCABFilter.Text.Trim();
             // The directory search runs only when the domain, the user, the password setting and a
             // search text are all non-empty. Otherwise the book holds only the CSV entries.

@@ -276,7 +276,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
         var cfg = AdminOperations.Configuration;
         string domain = cfg.Domain;
         string ldapConnection = cfg.DomainUserName;
-        string ldapConnectionPassword = cfg.DomainPasswordName;
+        string ldapConnectionPassword = cfg.DomainPassword;
 
         List<IDirectoryServices> directoryServicesProviders = new List<IDirectoryServices>(2);
         directoryServicesProviders.Add(new ActiveDirectoryServices(domain, ldapConnection, ldapConnectionPassword));

@@ -146,7 +146,7 @@ namespace Selsano.Web.Tests
                 SelsanoConfigurationInfo after = services.GetGlobalConfiguration();
                 Assert.Equal("127.0.0.1:3389/dc=selsano,dc=example", after.Domain);
                 Assert.Equal("cn=admin,dc=selsano,dc=example", after.DomainUserName);
-                Assert.Equal("secret", after.DomainPasswordName);
+                Assert.Equal("secret", after.DomainPassword);
                 Assert.Equal("mail.selsano.example", after.SmtpServer);
                 Assert.Equal("ads@selsano.example", after.MailFromAddress);
                 Assert.Equal("http://localhost/soltalor/Banners/", after.BannerUrl);

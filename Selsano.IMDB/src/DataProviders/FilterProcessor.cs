@@ -280,7 +280,7 @@ namespace Selsano.IMDB.DataProviders
 			{
                 var domain = config.Domain;
                 var domainUserName = config.DomainUserName;
-                var domainPasswordName = config.DomainPasswordName;
+                var domainPasswordName = config.DomainPassword;
 
                 if (string.IsNullOrEmpty(domain))
                 {

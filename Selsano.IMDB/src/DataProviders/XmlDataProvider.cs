@@ -1399,7 +1399,7 @@ namespace Selsano.IMDB.DataProviders
                     // section out.
                     QueryItem qi = new QueryItem(fields, from[0]);
 
-                    ActiveDirectoryServices ads = new ActiveDirectoryServices(selsanoConfig.Domain, selsanoConfig.DomainUserName, selsanoConfig.DomainPasswordName);
+                    ActiveDirectoryServices ads = new ActiveDirectoryServices(selsanoConfig.Domain, selsanoConfig.DomainUserName, selsanoConfig.DomainPassword);
                     
                     // User details come from the directory with the configured domain credentials,
                     // shaped by the signature schema fields.
@@ -1478,7 +1478,7 @@ namespace Selsano.IMDB.DataProviders
                         configRow = data.Configuration.NewConfigurationRow();
                         configRow.domainName = config.Domain;
                         configRow.domainUserName = config.DomainUserName;
-                        configRow.domainPassword = config.DomainPasswordName;
+                        configRow.domainPassword = config.DomainPassword;
                         configRow.customerId = config.CustomerId;
                         configRow.lacaleId = config.LocaleId;
                         configRow.defaultDirection = config.DefaultDirection;
@@ -1501,7 +1501,7 @@ namespace Selsano.IMDB.DataProviders
                         configRow.BeginEdit();
                         configRow.domainName = config.Domain;
                         configRow.domainUserName = config.DomainUserName;
-                        configRow.domainPassword = config.DomainPasswordName;
+                        configRow.domainPassword = config.DomainPassword;
                         configRow.customerId = config.CustomerId;                        
                         configRow.defaultBanner = config.DefaultBanner;
                         configRow.defaultDirection = config.DefaultDirection;
@@ -1551,7 +1551,7 @@ namespace Selsano.IMDB.DataProviders
             info.DefaultBanner =(configRow.IsdefaultBannerNull())?"UI_backcolor.gif":configRow.defaultBanner;
             info.DefaultDirection = (configRow.IsdefaultDirectionNull()) ? "Right" : configRow.defaultDirection;
             info.Domain = configRow.IsdomainNameNull() ? string.Empty : configRow.domainName;
-            info.DomainPasswordName = configRow.IsdomainPasswordNull() ? string.Empty : configRow.domainPassword;
+            info.DomainPassword = configRow.IsdomainPasswordNull() ? string.Empty : configRow.domainPassword;
             info.DomainUserName = configRow.IsdomainUserNameNull() ? string.Empty : configRow.domainUserName;
             info.LocaleId = configRow.IslacaleIdNull() ? "en-US" : configRow.lacaleId;
             // A null sendReports or EnableRedirectEncoding counts as true here.

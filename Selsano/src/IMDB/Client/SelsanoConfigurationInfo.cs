@@ -80,11 +80,10 @@ namespace Selsano.IMDB.Client
             }
         }
 
-        public string DomainPasswordName
+        public string DomainPassword
         {
             get { return domainPassword; }
-            // Stores the domain password with the same null-to-empty and trim rule; the property
-            // name differs from its backing field.
+            // Stores the domain password with the same null-to-empty and trim rule.
             set
             {
                 if (string.IsNullOrEmpty(value))
