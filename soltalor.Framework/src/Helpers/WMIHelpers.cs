@@ -25,8 +25,7 @@ namespace soltalor.Framework.Helpers {
 
             ManagementBaseObject output =
                 service.InvokeMethod("Delete", null, null);
-            uint retVal = (uint)output["ReturnValue"];
-            return retVal;
+            return (uint)output["ReturnValue"];
         }
 
         /// <summary>
