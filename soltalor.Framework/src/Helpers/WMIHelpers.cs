@@ -39,7 +39,7 @@ namespace soltalor.Framework.Helpers {
                         "IIsApplicationPool.Name='W3SVC/AppPools/soltalorPool'",
                         null);
 
-                ManagementBaseObject inputParams = appPool.InvokeMethod("Recycle", null, null);
+                ManagementBaseObject outputParams = appPool.InvokeMethod("Recycle", null, null);
             }
             catch (ManagementException err) {
                 throw new Exception("An error occurred while trying to execute the WMI method: " + err.Message, err);
