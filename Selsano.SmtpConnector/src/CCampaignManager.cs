@@ -36,7 +36,7 @@ internal class CCampaignManager: IDisposable
         return text;
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
     }
 
