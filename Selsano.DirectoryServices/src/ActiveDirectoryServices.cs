@@ -183,12 +183,12 @@ namespace Selsano.DirectoryServices
         #endregion
 
         #region Service methods
-        private string GetNameFromDistinguishedName(string p)
+        private string GetNameFromDistinguishedName(string distinguishedName)
         {
             // Returns everything before the first ",CN=", for "CN=A,CN=Users" that is "CN=A";
             // throws if the text is absent.
-            int indexOfEQ = p.IndexOf(",CN=", StringComparison.InvariantCultureIgnoreCase);
-            return p.Substring(0, indexOfEQ);
+            int indexOfCN = distinguishedName.IndexOf(",CN=", StringComparison.InvariantCultureIgnoreCase);
+            return distinguishedName.Substring(0, indexOfCN);
         }
 
         /// <summary>
