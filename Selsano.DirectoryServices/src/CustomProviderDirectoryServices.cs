@@ -13,27 +13,27 @@ namespace Selsano.DirectoryServices
     {
 
         private string csvFilePath;
-        private char seperator;
+        private char separator;
 
         /// <summary>
         /// constractor that initializes the filter
         /// </summary>
         /// <param name="csvFilePath">the file path of the filter</param>
-        /// <param name="seperator">the character serperator in the file</param>
-        public CustomProviderDirectoryServices(string csvFilePath, char seperator)
+        /// <param name="separator">the character separator in the file</param>
+        public CustomProviderDirectoryServices(string csvFilePath, char separator)
         {
             this.csvFilePath = csvFilePath;
-            this.seperator = seperator;
+            this.separator = separator;
         }
 
         /// <summary>
-        /// constractor that initializes the filter, seperator is = ','
+        /// constractor that initializes the filter, separator is = ','
         /// </summary>
         /// <param name="csvFilePath">the file path of the filter</param>
         public CustomProviderDirectoryServices(string csvFilePath)
         {
             this.csvFilePath = csvFilePath;
-            seperator = ',';
+            separator = ',';
         }
 
         #region IDirectoryServices Members
@@ -80,7 +80,7 @@ namespace Selsano.DirectoryServices
             {
                 // If the file cannot be read, the load returns without marking the store loaded,
                 // so every search retries the read.
-                CSVFilterStore.Load(this.csvFilePath, this.seperator);
+                CSVFilterStore.Load(this.csvFilePath, this.separator);
             }
             return CSVFilterStore.Search(filter);
         }
