@@ -36,9 +36,7 @@ namespace Selsano.CampaignProcessor
         public static void InitializeRemoting()
         {
             InitLog();
-            string configFile = string.Empty;
-            configFile = configFilePath;
-            RemotingConfiguration.Configure(configFile, false);
+            RemotingConfiguration.Configure(configFilePath, false);
             WellKnownClientTypeEntry[] wellKnownClientTypeEntries =
                 RemotingConfiguration.GetRegisteredWellKnownClientTypes();
             if (wellKnownClientTypeEntries.Length == 0)
