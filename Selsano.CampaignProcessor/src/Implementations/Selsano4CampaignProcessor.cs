@@ -269,13 +269,11 @@ namespace Selsano.CampaignProcessor.Implementations
                 EventLog.WriteEntry("soltalor Campaign Processor", "GetNewBody: Failed to find body start tag : [Action]: Wrap by html/body tags ", EventLogEntryType.Warning);
                 originalHtmlBody = string.Format(htmlWrapper, originalHtmlBody);
             }
-            string body = GetChangedBody(originalHtmlBody, adset);
-            return body;
+            return GetChangedBody(originalHtmlBody, adset);
         }
         public bool ProcessMessage(MailMessage msg)
         {
-            bool supported = ProcessSignature(msg);
-            return supported;
+            return ProcessSignature(msg);
         }
         private string GetChangedBody(string body, AdsetInfo ad)
         {
@@ -389,8 +387,7 @@ namespace Selsano.CampaignProcessor.Implementations
         public string GetFilePath(string fileName)
         {
             InitLog();
-            string filePath = AdsFolderPath + fileName;
-            return filePath;
+            return AdsFolderPath + fileName;
         }
         #endregion
 
@@ -587,8 +584,7 @@ namespace Selsano.CampaignProcessor.Implementations
 
             // The stylesheet id is used as a file name under the banners folder, and the file is
             // loaded on every call.
-            string path = GetFilePath(xslID);
-            xslt.Load(path);
+            xslt.Load(GetFilePath(xslID));
 
             return xslt;
         }
