@@ -503,9 +503,9 @@ namespace Selsano.CampaignProcessor.Implementations
             bool referencesExist =
                 msg.Headers.ContainsKey("references") || msg.Headers.ContainsKey("in-reply-to") ||
                 msg.Subject.StartsWith("RE:", StringComparison.CurrentCultureIgnoreCase);
-            bool isForwordEmail = msg.Subject.StartsWith("FW:", StringComparison.InvariantCultureIgnoreCase);
+            bool isForwardEmail = msg.Subject.StartsWith("FW:", StringComparison.InvariantCultureIgnoreCase);
 
-            if (referencesExist || isForwordEmail)
+            if (referencesExist || isForwardEmail)
             {
                 return false;
             }
@@ -515,9 +515,9 @@ namespace Selsano.CampaignProcessor.Implementations
                 return false;
             }
 
-            XmlDocument resposeDataXML = new XmlDocument();
+            XmlDocument responseDataXML = new XmlDocument();
             // The declaration node is created but never appended, so the document has none.
-            resposeDataXML.CreateXmlDeclaration("1.0", "UTF-8", null);
+            responseDataXML.CreateXmlDeclaration("1.0", "UTF-8", null);
 
             XmlNode signatureInfo = responseXML.SelectSingleNode(XmlResponseSignatureInfoXPath);
             if (signatureInfo == null)
@@ -531,11 +531,11 @@ namespace Selsano.CampaignProcessor.Implementations
                 EventLog.WriteEntry("soltalor Campaign Processor", "ProcessSignature: User signature data is null", EventLogEntryType.Warning);
                 return false; // no info to embed
             }
-            XmlNode userData = resposeDataXML.CreateNode(XmlNodeType.Element, "UserData", null);
+            XmlNode userData = responseDataXML.CreateNode(XmlNodeType.Element, "UserData", null);
             // The UserInfo children are copied under a new UserData root, which is what the
             // stylesheet receives.
             userData.InnerXml = userInfo.InnerXml;
-            resposeDataXML.AppendChild(userData);
+            responseDataXML.AppendChild(userData);
 
             XmlNode xslNode = signatureInfo.SelectSingleNode(XmlResponseXSLFileNameXPath);
             if (xslNode == null)
@@ -548,7 +548,7 @@ namespace Selsano.CampaignProcessor.Implementations
             // Stylesheet load and transform errors propagate to the caller of ProcessMessage.
             XslCompiledTransform xslt = GetXSLTransformer(xslID);
 
-            XPathDocument xpath = new XPathDocument(new StringReader(resposeDataXML.OuterXml));
+            XPathDocument xpath = new XPathDocument(new StringReader(responseDataXML.OuterXml));
             StringBuilder transformedSignatureOutput = new StringBuilder();
             XmlWriter writer = XmlWriter.Create(transformedSignatureOutput);
             xslt.Transform(xpath, writer);
