@@ -61,8 +61,8 @@ namespace Selsano.DirectoryServices
 
             ui.name = email.Substring(0, indexOfAt);
             //the group name is the domain
-            string groupAName = email.Substring(indexOfAt + 1);
-            ui.groups.Add(groupAName, groupAName);
+            string groupName = email.Substring(indexOfAt + 1);
+            ui.groups.Add(groupName, groupName);
             return ui;
         }
 
