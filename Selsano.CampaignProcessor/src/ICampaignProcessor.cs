@@ -19,7 +19,7 @@ namespace Selsano.CampaignProcessor
     {
         HTML,
         PlainText,
-        MSTNF
+        MSTNEF
     }
 
     /// <summary>
