@@ -121,8 +121,7 @@ namespace Selsano.IMDB.BusinessLogic
                             logger.DebugFormat("GetActiveCampaign: Found matching campaign id: {0}", ci.ID);
                         }
 
-                        AdsetInfo a = GetRandomCampaignAdset(ci, r);
-                        return a;
+                        return GetRandomCampaignAdset(ci, r);
                     }
                 }
                 if (logger.IsInfoEnabled)

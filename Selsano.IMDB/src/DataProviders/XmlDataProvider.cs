@@ -906,8 +906,7 @@ namespace Selsano.IMDB.DataProviders
                     foreach (DataRow row in rows)
                     {
                         SelsanoStore.AdsRow adRow = (SelsanoStore.AdsRow)row;
-                        AdInfo info = InternaGetAd(adRow);
-                        result[index++] = info;
+                        result[index++] = InternaGetAd(adRow);
                     }
 
                 }
@@ -955,9 +954,8 @@ namespace Selsano.IMDB.DataProviders
                 }
 
                 SelsanoStore.CampaignsRow campaignRow = (SelsanoStore.CampaignsRow)rows[0];
-                CampaignInfo info = GetCampaignFromDataRow(campaignRow);
 
-                return info;
+                return GetCampaignFromDataRow(campaignRow);
             }
             catch (Exception ex)
             {

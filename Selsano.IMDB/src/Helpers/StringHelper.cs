@@ -9,8 +9,7 @@ namespace Selsano.IMDB.Helpers
         {
             Char[] cc = data.ToCharArray();
             byte[] b = Encoding.Unicode.GetBytes(cc);
-            string s = Convert.ToBase64String(b);
-            return s;
+            return Convert.ToBase64String(b);
         }
 
         public static string FromBase64String(string data)
