@@ -1655,22 +1655,22 @@ namespace Selsano.IMDB.DataProviders
             logger.Debug("GetAds() was called");
             bool started = true;
             StringBuilder filter = new StringBuilder();
-            if ((types & 1) != 0)
+            if ((types & (int)BannerTypes.LinkedBanner) != 0)
             {
                 if (!started)
                 {
                     filter.Append(" OR ");
                 }
-                filter.AppendFormat("bannerType=").Append(1);
+                filter.AppendFormat("bannerType=").Append((int)BannerTypes.LinkedBanner);
                 started = false;
             }
-            if ((types & 2) != 0)
+            if ((types & (int)BannerTypes.EmbededBanner) != 0)
             {
                 if (!started)
                 {
                     filter.Append(" OR ");
                 }
-                filter.AppendFormat("bannerType=").Append(2);
+                filter.AppendFormat("bannerType=").Append((int)BannerTypes.EmbededBanner);
             }
             return InternalGetAds(filter.ToString());
         }
