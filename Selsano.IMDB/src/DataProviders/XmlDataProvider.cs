@@ -52,11 +52,11 @@ namespace Selsano.IMDB.DataProviders
         /// The store file is read before the threads start. The backup thread saves on its first
         /// pass, so starting it earlier would overwrite the file with an empty store.
         /// </summary>
-        public static void Configure(ConfigurationData data)
+        public static void Configure(ConfigurationData configuration)
         {
-            config = data;
+            config = configuration;
 
-            ReadDataFromfile();
+            ReadDataFromFile();
             ReadSignatureSchema();
 
             // Clearing the flag lets Configure restart both loops after an earlier ShutDown.
@@ -136,11 +136,11 @@ namespace Selsano.IMDB.DataProviders
             // Grace period of 5 seconds, polled every 500 ms. The backup thread only sees the flag
             // after its sleep ends, so with a SaveInterval longer than about 5 seconds it will
             // usually be aborted.
-            DateTime t = DateTime.Now.AddSeconds(5);
+            DateTime deadline = DateTime.Now.AddSeconds(5);
             while (storeBackupThread.ThreadState != System.Threading.ThreadState.Stopped)
             {
                 Thread.Sleep(500);
-                if (DateTime.Now > t)
+                if (DateTime.Now > deadline)
                 {
                     logger.Warn("Thread shutdown grace period expired - Aborting thread.");
                     storeBackupThread.Abort();
@@ -481,7 +481,7 @@ namespace Selsano.IMDB.DataProviders
         /// copied to a ".damaged" file beside it, and the store keeps whatever ReadXml managed to
         /// load before the error.
         /// </summary>
-        static void ReadDataFromfile()
+        static void ReadDataFromFile()
         {
             logger.Debug("Attempting to read data from file");
             lock (data)
@@ -906,7 +906,7 @@ namespace Selsano.IMDB.DataProviders
                     foreach (DataRow row in rows)
                     {
                         SelsanoStore.AdsRow adRow = (SelsanoStore.AdsRow)row;
-                        result[index++] = InternaGetAd(adRow);
+                        result[index++] = InternalGetAd(adRow);
                     }
 
                 }
@@ -919,7 +919,7 @@ namespace Selsano.IMDB.DataProviders
             }
         }
 
-        static AdInfo InternaGetAd(SelsanoStore.AdsRow adRow)
+        static AdInfo InternalGetAd(SelsanoStore.AdsRow adRow)
         {
             AdInfo info = new AdInfo();
             info.ID = adRow.id;
@@ -1201,7 +1201,7 @@ namespace Selsano.IMDB.DataProviders
         /// or unknown Target or no recipients returns an empty string. A missing sender gives an
         /// empty list and the request continues.
         /// </summary>
-        public string GetActiveCampaignAdsetEx(string inpuXML)
+        public string GetActiveCampaignAdsetEx(string inputXML)
         {
             XmlDocument campaignRequest=new XmlDocument();
             // With no resolver, the document never fetches external DTDs or entities while parsing
@@ -1209,7 +1209,7 @@ namespace Selsano.IMDB.DataProviders
             campaignRequest.XmlResolver = null;
             try
             {
-                campaignRequest.LoadXml(inpuXML);
+                campaignRequest.LoadXml(inputXML);
             }
             catch (Exception ex)
             {
@@ -1442,8 +1442,8 @@ namespace Selsano.IMDB.DataProviders
                 {
                     SelsanoStore.CampaignsRow campaignRow = data.Campaigns.FindByid(campaignId);
                     campaignRow.BeginEdit();
-                    int temp=campaignRow.sentMails;
-                    campaignRow.sentMails = Interlocked.Increment(ref temp);
+                    int sentMails=campaignRow.sentMails;
+                    campaignRow.sentMails = Interlocked.Increment(ref sentMails);
                     campaignRow.EndEdit();
                 }
                 catch (Exception ex)
