@@ -149,11 +149,11 @@ namespace Selsano.IMDB.BusinessLogic
             int campaignId = adset.CampaignId;
             int customerId = admailconfig.CustomerId;
             string statisticsWebsiteUrl = admailconfig.StatisticsWebSite;
-            bool useDirectLinks = admailconfig.EnableRedirectEncoding;
+            bool enableRedirectEncoding = admailconfig.EnableRedirectEncoding;
 
-            adset.Ad1LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad1LinkUrl, customerId, campaignId, statisticsWebsiteUrl, useDirectLinks);
-            adset.Ad2LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad2LinkUrl, customerId, campaignId, statisticsWebsiteUrl, useDirectLinks);
-            adset.Ad3LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad3LinkUrl, customerId, campaignId, statisticsWebsiteUrl, useDirectLinks);
+            adset.Ad1LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad1LinkUrl, customerId, campaignId, statisticsWebsiteUrl, enableRedirectEncoding);
+            adset.Ad2LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad2LinkUrl, customerId, campaignId, statisticsWebsiteUrl, enableRedirectEncoding);
+            adset.Ad3LinkUrl = CampaignLogic.GetRedirectionLink(adset.Ad3LinkUrl, customerId, campaignId, statisticsWebsiteUrl, enableRedirectEncoding);
         }
 
         public static string GetRedirectionLink(string originalLink, 
