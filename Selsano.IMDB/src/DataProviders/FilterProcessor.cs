@@ -305,8 +305,8 @@ namespace Selsano.IMDB.DataProviders
                 }
 
 				//look also in custom collection
-				IDirectoryServices ad = new CustomProviderDirectoryServices(string.Empty);
-				UserInfo uiCustom = ad.GetUserInfoByEmail(sender);
+				IDirectoryServices customDirectory = new CustomProviderDirectoryServices(string.Empty);
+				UserInfo uiCustom = customDirectory.GetUserInfoByEmail(sender);
 
 				//return on first sucess
 				bool passedFilter = (filter.DefaultAction == DefaultActions.Allow);
@@ -402,9 +402,8 @@ namespace Selsano.IMDB.DataProviders
 				string cleanEmail = CleanEmailAddres(rcv);
 
 				//match only the domain capacity , the prefix capacity is synchronized with the email check
-				int startPrfx = cleanEmail.IndexOf("@");
-				string email2 = "";
-				email2 = cleanEmail.Substring(startPrfx + 1);
+				int atIndex = cleanEmail.IndexOf("@");
+				string recipientDomain = cleanEmail.Substring(atIndex + 1);
 				
 
 				bool foundInFilter = false;
@@ -413,19 +412,19 @@ namespace Selsano.IMDB.DataProviders
 				{
 					// Item values are trimmed before comparison, so stray spaces in a stored
 					// filter still match.
-					string fullEmail = item.Value.Trim();
+					string itemValue = item.Value.Trim();
 					// Items containing "@" must equal the whole cleaned recipient address. Any
 					// other item is compared with the recipient's domain only, ignoring case.
-					if(fullEmail.Contains("@"))
+					if(itemValue.Contains("@"))
 					{
-						if(0 != comparer.Compare(cleanEmail,fullEmail))
+						if(0 != comparer.Compare(cleanEmail,itemValue))
 						{
 							continue;
 						}
 					}
 					else
 					{
-						if(0 != comparer.Compare(email2,fullEmail))
+						if(0 != comparer.Compare(recipientDomain,itemValue))
 						{
 							continue;
 						}
