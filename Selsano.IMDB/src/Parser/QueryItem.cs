@@ -126,12 +126,12 @@ namespace Selsano.IMDB.Parser
 						{
 							// Keys are looked up lowercased, so "wWWHomePage" and "wwwhomepage"
 							// find the same value.
-							string prop1		= prop.ToLower();
-							string propValue	= ui.Properties.ContainsKey(prop1) ? ui.Properties[prop1] : string.Empty;
+							string propKey		= prop.ToLower();
+							string propValue	= ui.Properties.ContainsKey(propKey) ? ui.Properties[propKey] : string.Empty;
 							propValue = !string.IsNullOrEmpty(propValue) ? propValue : string.Empty;
 
 							// each module that needs post-processing of raw values will be added below
-							switch (prop1)
+							switch (propKey)
 							{
 								case "wwwhomepage":
 									propValue		= (propValue == string.Empty || propValue.ToLower().StartsWith("http://") || propValue.ToLower().StartsWith("https://")) ? 
