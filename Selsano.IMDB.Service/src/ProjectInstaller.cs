@@ -360,10 +360,9 @@ namespace Selsano.IMDB.Service
                 if (!File.Exists(string.Format("{0}{1}", workingFolder, fileName)))
                     return - 1;
             }
-            string wfolder = workingFolder;   
             Process p = null;
             ProcessStartInfo sti = new ProcessStartInfo();
-            sti.WorkingDirectory = wfolder;
+            sti.WorkingDirectory = workingFolder;
             sti.FileName = fileName;
             sti.WindowStyle = ProcessWindowStyle.Hidden;
             if (!string.IsNullOrEmpty(argv))
