@@ -322,10 +322,10 @@ namespace Selsano.IMDB.Service
             this.Context.LogMessage(string.Format("ConfigureConnectors: Start"));
 
             string installUriPath =this.installPath.Trim(@"\".ToCharArray());
-            string config = @"c:\Scripts4\config.txt";
-            string content = File.ReadAllText(config);
+            string configPath = @"c:\Scripts4\config.txt";
+            string content = File.ReadAllText(configPath);
             content = content.Replace(@"[quameBexductPath]", installUriPath);
-            File.WriteAllText(config, content);
+            File.WriteAllText(configPath, content);
             
             //connector configure
             int rc= this.RunIt(installUriPath + @"\SMTP\", "RegisterSink.bat ", string.Format(" {0} {1}",this.config["SMTP#"], this.config["SMTPEvent"]));
