@@ -10,7 +10,7 @@ public class HtmlMessageTemplates
 		
 	}
 
-    public static string GetCriticErrorMessage(string title, string message)
+    public static string GetCriticalErrorMessage(string title, string message)
     {
         string template = @"<div style='border:1px solid gray; width:320px;margin:0 auto;color:black'><h3>{0}</h3>
                  <p>{1}</p></div>";

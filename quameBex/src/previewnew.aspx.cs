@@ -70,7 +70,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
                 if (processor == null)
                 {
                     Response.Write(
-                        HtmlMessageTemplates.GetCriticErrorMessage(
+                        HtmlMessageTemplates.GetCriticalErrorMessage(
                         "No Preview Avaible",
                         "Campaign Processor not accessable. Try again, if a problem return  call to technical support.")
                         );
@@ -138,7 +138,7 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
         catch (Exception ex)
         {
             logger.Error("Was not able to display popup: ", ex);
-            Response.Write(HtmlMessageTemplates.GetCriticErrorMessage("No Preview Avaible",
+            Response.Write(HtmlMessageTemplates.GetCriticalErrorMessage("No Preview Avaible",
                 "The preview could not be built. Try again; if the problem returns, call technical support."));
         }
     }
