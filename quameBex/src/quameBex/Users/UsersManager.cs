@@ -121,7 +121,7 @@ namespace quameBex.Users
             }
 
             //Code new password and save it in xml
-            xmlNode.Attributes["pass"].Value = EncriptSHA(pass);
+            xmlNode.Attributes["pass"].Value = EncryptSHA(pass);
         }
 
         private void SetAdminPass(string pass, XmlDocument doc)
@@ -141,10 +141,10 @@ namespace quameBex.Users
 
             //Code new password and save it in xml
             XmlNode xmlNode = doc.SelectSingleNode(xp);
-            xmlNode.Attributes["pass"].Value = EncriptSHA(pass);
+            xmlNode.Attributes["pass"].Value = EncryptSHA(pass);
         }
 
-        private static string EncriptSHA(string str)
+        private static string EncryptSHA(string str)
         {
             byte[] bin = new byte[str.Length];
             bin = System.Text.Encoding.ASCII.GetBytes(str);
@@ -208,7 +208,7 @@ namespace quameBex.Users
 
             try
             {
-                if (node.Attributes["pass"].Value == EncriptSHA(pass))
+                if (node.Attributes["pass"].Value == EncryptSHA(pass))
                 {
                     ActiveUserType = UserType.User;
                     return true;
