@@ -320,7 +320,7 @@ namespace quameBex.Users
         public static bool ValidatePassword(string password)
         {
             //Validate length and unequal chars
-            bool passNotHardCoded = false;  //Used to check if the pass isn't the same all the way
+            bool hasDifferentChars = false;  //Used to check if the pass isn't the same all the way
             if (password == null || password.Trim() == "")
             {
                 return false;
@@ -340,12 +340,12 @@ namespace quameBex.Users
             {
                 if (password[i] != firstChar)
                 {
-                    passNotHardCoded = true;
+                    hasDifferentChars = true;
                 }
             }
 
             //Return for all test
-            return passNotHardCoded;
+            return hasDifferentChars;
         }
 
         /// <summary>
