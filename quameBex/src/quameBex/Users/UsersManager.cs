@@ -229,9 +229,7 @@ namespace quameBex.Users
 
             try
             {
-                string domainAndUsername = user;
-                string password = pass;
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, domainAndUsername, password);
+                DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, user, pass);
                 DirectorySearcher searcher = new DirectorySearcher(entry);
 
                 searcher.Filter = "cn=testuser";
