@@ -54,7 +54,7 @@ public class MailOperations
       ICampaignProcessor campaignProcessor = CampainProcessorFactory.GetCampainProcessor();
         
       //Create a linked resorces
-      AlternateView plaintext = AlternateView.CreateAlternateViewFromString(mail.Body, null, "text/html");
+      AlternateView htmlView = AlternateView.CreateAlternateViewFromString(mail.Body, null, "text/html");
   
         if (ad.Ad1Id != null && ad.Ad1Id > 0)
         {
@@ -65,7 +65,7 @@ public class MailOperations
 
 
             //Add the image as an embedded visual 
-            plaintext.LinkedResources.Add(Ad1Res);
+            htmlView.LinkedResources.Add(Ad1Res);
         }
       if (ad.Ad2Id != null && ad.Ad2Id > 0)
       {
@@ -77,7 +77,7 @@ public class MailOperations
 
 
           //Add the image as an embedded visual 
-          plaintext.LinkedResources.Add(Ad2Res);
+          htmlView.LinkedResources.Add(Ad2Res);
       }
       if (ad.Ad3Id != null)
       {
@@ -90,11 +90,11 @@ public class MailOperations
 
 
               //Add the image as an embedded visual 
-              plaintext.LinkedResources.Add(Ad3Res);
+              htmlView.LinkedResources.Add(Ad3Res);
           }
       }
 
       //add the view:
-      mail.AlternateViews.Add(plaintext);
+      mail.AlternateViews.Add(htmlView);
   }
 }
