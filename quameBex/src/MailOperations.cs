@@ -19,9 +19,9 @@ public class MailOperations
 
   public static MailMessage GetMailMessage(string text,string address)
   {
-      SelsanoConfigurationInfo ai = AdminOperations.Configuration;
+      SelsanoConfigurationInfo configuration = AdminOperations.Configuration;
       MailMessage msg = new MailMessage();
-      string from = ai.MailFromAddress;
+      string from = configuration.MailFromAddress;
       if(string.IsNullOrEmpty(from))
       {
           from = "Support Team<support@vendor.example>";
@@ -40,10 +40,10 @@ public class MailOperations
 
   public static void SendMail(MailMessage msg)
   {
-    SelsanoConfigurationInfo ai = AdminOperations.Configuration;
+    SelsanoConfigurationInfo configuration = AdminOperations.Configuration;
     using (SmtpClient mailer = new SmtpClient())
     {
-      mailer.Host = ai.SmtpServer;
+      mailer.Host = configuration.SmtpServer;
       mailer.Send(msg);
     }
   }
