@@ -36,7 +36,7 @@ public class GeneralOperations
 
     }
 
-    public static void ShowWarning(Page parentWebPage, string titel, string message)
+    public static void ShowWarning(Page parentWebPage, string title, string message)
     {
         string functionScript = string.Format("window.alert(\"{0}\");", HttpUtility.JavaScriptStringEncode(message));
         parentWebPage.ClientScript.RegisterStartupScript(parentWebPage.GetType(), "ShowWarningWindow", functionScript, true);
