@@ -16,8 +16,7 @@ public class GeneralOperations
     {
         int i;
         i = str.LastIndexOf("/");
-        string newstr = str.Substring(0, i + 1);
-        return newstr;
+        return str.Substring(0, i + 1);
     }
 
     public static string GetFileNameWithoutExtension(string str)
