@@ -53,8 +53,7 @@ public static class AdUtils
     {
         get
         {
-            HttpContext ctx = HttpContext.Current;
-            return ctx.Session;
+            return HttpContext.Current.Session;
         }
     }
 }
