@@ -5,7 +5,7 @@ using System.IO;
 using soltalor.Framework.Helpers;
 
 /// <summary>
-/// Summary description for AddresBookXmlProvider
+/// Summary description for CSVAddressBookProvider
 /// </summary>
 public class CSVAddressBookProvider : IAddressBookProvider
     {
