@@ -16,8 +16,8 @@ public class CSVAddressBookProvider : IAddressBookProvider
         {
             storeName = name;
 
-            string[] pl = File.ReadAllLines(storeName);
-            foreach (string s in pl)
+            string[] lines = File.ReadAllLines(storeName);
+            foreach (string s in lines)
             {
                 if (!String.IsNullOrEmpty(s) && !list.Contains(s))
                 {
@@ -57,10 +57,10 @@ public class CSVAddressBookProvider : IAddressBookProvider
         public string FindOne(string filter)
         {
             filter.Trim();
-            string []pl = Find(filter);
-            if (pl.Length > 0)
+            string []found = Find(filter);
+            if (found.Length > 0)
             {
-                return pl[0];
+                return found[0];
             }
             else
             {
