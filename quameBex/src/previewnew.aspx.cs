@@ -54,11 +54,11 @@ public partial class previewnew : BaseWebPage, IRequiresSessionState
             {
                 logger.Debug(String.Format("Process AdSetInfo id[{0}]", CampaignAd.Id));
                 logger.Debug("Read Test Mail Template");
-                String preTemplate =
+                String templatePath =
                     Server.MapPath("./mails/TestMail2.htm");
 
                 string template = System.IO.File.ReadAllText(
-                    preTemplate, Encoding.GetEncoding(1255));
+                    templatePath, Encoding.GetEncoding(1255));
                 logger.Debug(String.Format("Template Size [{0}]", 
                     string.IsNullOrEmpty(template) ? "No Template" : template.Length.ToString())
                     );
