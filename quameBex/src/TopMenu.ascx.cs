@@ -75,9 +75,9 @@ public partial class soldelixMasterPage : System.Web.UI.MasterPage
 		string fileName = this.Page.Request.FilePath;
 		int lastIndex = fileName.LastIndexOf('/');
 		fileName = fileName.Substring(lastIndex + 1) ;
-		string tmpButtonName = ButtonsManager.GetActiveButtonName( fileName );
-		if( tmpButtonName == "admin" ) Adm = "_green";
-		else if( tmpButtonName == "launchcampain") Lc = "_green";
-		else if( tmpButtonName == "statistics") Cs = "_green";
+		string activeButtonName = ButtonsManager.GetActiveButtonName( fileName );
+		if( activeButtonName == "admin" ) Adm = "_green";
+		else if( activeButtonName == "launchcampain") Lc = "_green";
+		else if( activeButtonName == "statistics") Cs = "_green";
 	}
 }
