@@ -297,8 +297,8 @@ namespace quameBex.Users
 
         public static bool Authenticate(string username, string password)
         {
-            SelsanoConfigurationInfo instance = IMDBFactory.CampaignServices.GetGlobalConfiguration();
-            return UsersManager.IsLegalUser(username, password) || UsersManager.IsADUser(instance.Domain, username, password);
+            SelsanoConfigurationInfo configuration = IMDBFactory.CampaignServices.GetGlobalConfiguration();
+            return UsersManager.IsLegalUser(username, password) || UsersManager.IsADUser(configuration.Domain, username, password);
         }
 
         /// <summary>
