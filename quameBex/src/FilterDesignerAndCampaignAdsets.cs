@@ -55,7 +55,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     /// </summary>
     protected bool IsGlobalEditMode {
         get {
-            return ((bool)(this.Page.Request.Params["globaledit"] == "true"));
+            return (this.Page.Request.Params["globaledit"] == "true");
         }
     }
     
@@ -169,7 +169,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         foreach (string item in csvavAddresses) {
             newItem = new Selsano.IMDB.Client.FilterItem();
             newItem.Value = item;
-            newItem.Type = (((bool)(item.Contains("@")))
+            newItem.Type = (item.Contains("@")
                         ? Selsano.IMDB.Client.FilterItemTypes.ExternalUser
                         : Selsano.IMDB.Client.FilterItemTypes.ExternalDomain);
             this.addressBook.Items.Add(newItem);
