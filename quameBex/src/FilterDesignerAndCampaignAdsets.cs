@@ -126,15 +126,15 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         // A sender filter counts as active only when it exists and has at least one item.
         // Otherwise "include all" is checked and both mode radios are disabled, matching
         // GetSenderFilterFromRequest, which returns null for an empty list.
-        bool isSenModeExcl = ((this.senAddressBook != null)
+        bool hasSenderFilter = ((this.senAddressBook != null)
                     && (this.senAddressBook.Items.Count != 0));
-        this.idIncludeAllSender.Checked = !isSenModeExcl;
+        this.idIncludeAllSender.Checked = !hasSenderFilter;
         // This radio is checked exactly when the stored DefaultAction is Exclude, and
         // GetSenderFilterFromRequest maps it back the same way, so a load-then-save round trip
         // keeps the action.
-        this.idIncludeSenders.Checked = (isSenModeExcl
+        this.idIncludeSenders.Checked = (hasSenderFilter
                     && (this.senAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Deny));
-        if (!isSenModeExcl) {
+        if (!hasSenderFilter) {
             this.idIncludeSenders.InputAttributes.Add("disabled", "true");
             this.idExcludeSenders.InputAttributes.Add("disabled", "true");
         }
@@ -145,12 +145,12 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         // third id is a fixed client element id, not a server ClientID.
         this.idIncludeAllSender.Attributes.Add("onclick", string.Format("toggleEnable(getById('{0}'),!this.checked);toggleEnable(getById('{1}'),!this.checked);toggleEnable(getById('{2}'),!this.checked);", this.idIncludeSenders.ClientID, this.idExcludeSenders.ClientID, "idSendersList"));
         
-        bool isRecModeInc = ((this.recAddressBook != null)
+        bool hasRecipientFilter = ((this.recAddressBook != null)
                     && (this.recAddressBook.Items.Count != 0));
-        this.idIncludeAllRecipients.Checked = !isRecModeInc;
-        this.idIncludeRecipients.Checked = (isRecModeInc
+        this.idIncludeAllRecipients.Checked = !hasRecipientFilter;
+        this.idIncludeRecipients.Checked = (hasRecipientFilter
                     && (this.recAddressBook.DefaultAction == Selsano.IMDB.Client.DefaultActions.Deny));
-        if (!isRecModeInc) {
+        if (!hasRecipientFilter) {
             this.idIncludeRecipients.InputAttributes.Add("disabled", "true");
             this.idExcludeRecipients.InputAttributes.Add("disabled", "true");
         }
