@@ -163,10 +163,10 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     private void ComposeAddressBookDataSet() {
         // Starts from every stored CSV entry, or from none when Page_Load could not create the
         // provider. An entry is classed as Email when it contains '@' and as Domain otherwise.
-        string[] csvavAddresses = ((this.csvProvider != null) ? this.csvProvider.Find("*") : new string[0]);
+        string[] csvAddresses = ((this.csvProvider != null) ? this.csvProvider.Find("*") : new string[0]);
         this.addressBook.Items.Clear();
         Selsano.IMDB.Client.FilterItem newItem;
-        foreach (string item in csvavAddresses) {
+        foreach (string item in csvAddresses) {
             newItem = new Selsano.IMDB.Client.FilterItem();
             newItem.Value = item;
             newItem.Type = (item.Contains("@")
