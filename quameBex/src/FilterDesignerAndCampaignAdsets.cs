@@ -573,13 +573,13 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     protected override void InitializeCulture() {
         // The culture name stored in application state applies to every request on this page. An
         // empty or missing value keeps the thread's default culture.
-        string x = ((string)(Application["Culture"]));
-        if (((x != null) 
-                    && (x != ""))) {
-            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(x);
+        string culture = ((string)(Application["Culture"]));
+        if (((culture != null) 
+                    && (culture != ""))) {
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(culture);
             // The UI culture is used for resource lookup. The formatting culture needs a specific
             // culture, so a neutral name such as "fr" is mapped to a specific one.
-            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(x);
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(culture);
         }
     }
     
