@@ -18,7 +18,7 @@
             openPopup("AdsetPreview.aspx", 500, 500);
         }
     </script>
-    <h2>Ad set of <%= Server.HtmlEncode(CampaingName) %></h2>
+    <h2>Ad set of <%= Server.HtmlEncode(CampaignName) %></h2>
     <p><label>Position:</label>
         <asp:DropDownList ID="lstPositions" runat="server" AutoPostBack="true" OnSelectedIndexChanged="lstPositions_SelectedIndexChanged">
             <asp:ListItem Value="Left">Left</asp:ListItem>

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" MasterPageFile="~/soldelixMasterPage.master" Inherits="CampaignAdsets" Title="Campaign ad sets" %>
 <asp:Content ContentPlaceHolderID="Main" runat="server">
-    <h2>Ad sets of <%= Server.HtmlEncode(CampaingName) %></h2>
+    <h2>Ad sets of <%= Server.HtmlEncode(CampaignName) %></h2>
     <div id="divexis" runat="server">
         <p><asp:Label ID="lblexist" runat="server" Text="The campaign shows these ad sets:" /></p>
         <asp:GridView ID="gvAdsets" runat="server" AutoGenerateColumns="false" AllowPaging="true" PageSize="10"

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" MasterPageFile="~/soldelixMasterPage.master" Inherits="TestEMail" Title="Test mail" %>
 <asp:Content ContentPlaceHolderID="Main" runat="server">
-    <h2>Test mail for <%= Server.HtmlEncode(CampaingName) %></h2>
+    <h2>Test mail for <%= Server.HtmlEncode(CampaignName) %></h2>
     <p><label>Send a test mail to:</label> <asp:TextBox ID="txtEMail" runat="server" />
        <asp:Button ID="btnSend" runat="server" Text="Send" OnClick="btnSend_Click1" />
        <a href="previewnew.aspx" target="_blank">Preview</a></p>

@@ -10,7 +10,7 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
     private static log4net.ILog logger = log4net.LogManager.GetLogger("AdsetProperties");
     private const string OpenWindowOptionsTemplate = "directories=no,height={0},width={1},status=no,toolbar=no,menubar=no,location=no";
 
-    public string CampaingName
+    public string CampaignName
     {
         get
         {

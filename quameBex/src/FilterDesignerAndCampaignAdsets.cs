@@ -71,7 +71,7 @@ public class FilterDesigner : quameBex.UI.BaseWebPage, System.Web.SessionState.I
         }
     }
     
-    public string CampaingName {
+    public string CampaignName {
         get {
             if ((this.Campaign == null)) {
                 return "New Campaign";
@@ -548,7 +548,7 @@ public class CampaignAdsets : quameBex.UI.BaseWebPage, System.Web.SessionState.I
     
     private static log4net.ILog logger = log4net.LogManager.GetLogger("CampaignAdsets");
     
-    public string CampaingName {
+    public string CampaignName {
         get {
             if ((this.Campaign == null)) {
                 return "New Campaign";

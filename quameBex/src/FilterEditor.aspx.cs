@@ -23,7 +23,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
     /// </summary>
     private static log4net.ILog logger = log4net.LogManager.GetLogger("FilterEditor");
 
-    public string CampaingName
+    public string CampaignName
     {
         get
         {

@@ -65,7 +65,7 @@ public partial class TestEMail : BaseWebPage
         }
     }
 
-    public string CampaingName
+    public string CampaignName
     {
         get
         {
