@@ -275,11 +275,11 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
 
         var cfg = AdminOperations.Configuration;
         string domain = cfg.Domain;
-        string ldapConnection = cfg.DomainUserName;
-        string ldapConnectionPassword = cfg.DomainPassword;
+        string domainUserName = cfg.DomainUserName;
+        string domainUserPassword = cfg.DomainPassword;
 
         List<IDirectoryServices> directoryServicesProviders = new List<IDirectoryServices>(2);
-        directoryServicesProviders.Add(new ActiveDirectoryServices(domain, ldapConnection, ldapConnectionPassword));
+        directoryServicesProviders.Add(new ActiveDirectoryServices(domain, domainUserName, domainUserPassword));
 
         // The same file that btnUploadEmail_Click appends to, so added addresses become
         // searchable.
