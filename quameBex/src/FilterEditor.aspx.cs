@@ -287,11 +287,11 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
 
         try
         {
-            foreach (IDirectoryServices activeDirectoryServices in directoryServicesProviders)
+            foreach (IDirectoryServices directoryServices in directoryServicesProviders)
             {
                 try
                 {
-                    var items = activeDirectoryServices.Search(txtSearchFilter.Text.Trim());
+                    var items = directoryServices.Search(txtSearchFilter.Text.Trim());
 
                     foreach (var item in items)
                     {
