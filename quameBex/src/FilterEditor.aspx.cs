@@ -562,10 +562,10 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
 
         if (tofilterUpload.HasFile)
         {
-            string filename = System.IO.Path.GetExtension(tofilterUpload.FileName).ToLower();
+            string fileExtension = System.IO.Path.GetExtension(tofilterUpload.FileName).ToLower();
             foreach (string extension in new string[] { ".csv", ".dat" })
             {
-                if (filename == extension)
+                if (fileExtension == extension)
                 {
                     success = true;
                 }
