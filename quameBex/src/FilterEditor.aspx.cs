@@ -423,8 +423,8 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
     {
         // The key depends on the active radio. With "no filter" checked, the value is written to
         // the To action.
-        string sessionName = rbFromFilter.Checked ? "FromFilterDefaultAction" : "ToFilterDefaultAction";
-        ViewState[sessionName] = lstDefaultAction.SelectedValue;
+        string viewStateKey = rbFromFilter.Checked ? "FromFilterDefaultAction" : "ToFilterDefaultAction";
+        ViewState[viewStateKey] = lstDefaultAction.SelectedValue;
         if (lstDefaultAction.SelectedIndex == 0)
         {
             lblSelected.Text = "Denied Items:";
