@@ -298,8 +298,7 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
                         FilterListItem _item = new FilterListItem();
                         _item.Name = item.Value;
                         _item.Type = item.Type;
-                        ListItem list_item = new ListItem(_item.ToString(), _item.ToValue());
-                        lstAvailableItems.Items.Add(list_item);
+                        lstAvailableItems.Items.Add(new ListItem(_item.ToString(), _item.ToValue()));
                     }
                 }
                 catch (Exception ex)
