@@ -577,12 +577,12 @@ public partial class FilterEditor: quameBex.UI.BaseWebPage, IRequiresSessionStat
             try
             {
                 System.IO.Stream strm = tofilterUpload.PostedFile.InputStream;
-                string line;
+                string content;
                 using (System.IO.StreamReader rdr = new System.IO.StreamReader(strm))
                 {
-                    line = rdr.ReadToEnd();
+                    content = rdr.ReadToEnd();
                 }
-                string[] emails = line.Split(",\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] emails = content.Split(",\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 // Upload results replace the current search results rather than adding to them.
                 lstAvailableItems.Items.Clear();
 
