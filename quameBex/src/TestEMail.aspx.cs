@@ -105,7 +105,7 @@ public partial class TestEMail : BaseWebPage
     {
         if (HasError())
             return;
-        GoPrevios();
+        GoPrevious();
     }
     
 
@@ -130,7 +130,7 @@ public partial class TestEMail : BaseWebPage
     /*****************************************************************************/
     /* Redirect methods
     /*****************************************************************************/
-    void GoPrevios()
+    void GoPrevious()
     {
         Response.Redirect("FilterEditor.aspx");
     }
