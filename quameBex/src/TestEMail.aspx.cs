@@ -92,7 +92,7 @@ public partial class TestEMail : BaseWebPage
         }
     }
 
-    protected void btnSend_Click1(object sender, EventArgs e)
+    protected void btnSend_Click(object sender, EventArgs e)
     {
         // Each button handler stops when the page already holds errors.
         if (HasError())
