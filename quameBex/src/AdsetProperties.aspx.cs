@@ -666,19 +666,19 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
     /// <summary>
     /// ShowAdTextEditor()
     /// </summary>
-    private void ShowAdTextEditor(int AdIndex)
+    private void ShowAdTextEditor(int adIndex)
     {
         StringBuilder sb = new StringBuilder();
-        sb.AppendFormat("ShowAdtextEditor({0});", AdIndex);
+        sb.AppendFormat("ShowAdtextEditor({0});", adIndex);
         ClientScript.RegisterStartupScript(GetType(), "AdTextEditorPopup", sb.ToString(), true);
     }
     /// <summary>
     /// ShowBannerSelectorPopup()
     /// </summary>
-    private void ShowBannerSelectorPopup(int adId)
+    private void ShowBannerSelectorPopup(int adIndex)
     {
         StringBuilder sb = new StringBuilder();
-        sb.AppendFormat("ShowBannerSelectionDialog({0});",adId);
+        sb.AppendFormat("ShowBannerSelectionDialog({0});",adIndex);
         ClientScript.RegisterStartupScript(GetType(), "ShowBannerSelectorPopup", sb.ToString(), true);
     }
     private static string GetLink(string protocol, string linkUrl)
