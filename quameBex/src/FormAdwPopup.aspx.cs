@@ -13,7 +13,7 @@ using System.Globalization;
 public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionState.IRequiresSessionState
 {
 	private int maxLineRegular = 30;
-    private int maxLineTitel = 25;
+    private int maxLineTitle = 25;
 	
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -22,7 +22,7 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
             if (AdSet.AdPosition == AdPositions.Bottom || AdSet.AdPosition == AdPositions.Top)
             {
                 maxLineRegular = 25;
-                maxLineTitel = 20;
+                maxLineTitle = 20;
             }
         }
 
@@ -36,10 +36,10 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
 		txtSecond.MaxLength = maxLineRegular;
         lblCnt2.Text = maxLineRegular.ToString();
 			
-        txtTitle.Attributes.Add("onKeyDown", "textCounter( '" + txtTitle.ClientID + "'  ,  '" + lblCntTitle.ClientID + "'  , " + maxLineTitel + ")");
-		txtTitle.Attributes.Add("onKeyUp", "textCounter( '" + txtTitle.ClientID + "' ,  '" + lblCntTitle.ClientID + "'  , " + maxLineTitel + ")");
-		txtTitle.MaxLength = maxLineTitel;
-		lblCntTitle.Text = maxLineTitel.ToString();
+        txtTitle.Attributes.Add("onKeyDown", "textCounter( '" + txtTitle.ClientID + "'  ,  '" + lblCntTitle.ClientID + "'  , " + maxLineTitle + ")");
+		txtTitle.Attributes.Add("onKeyUp", "textCounter( '" + txtTitle.ClientID + "' ,  '" + lblCntTitle.ClientID + "'  , " + maxLineTitle + ")");
+		txtTitle.MaxLength = maxLineTitle;
+		lblCntTitle.Text = maxLineTitle.ToString();
         
         txtLink.Attributes.Add("onKeyDown", "textCounter( '" + txtLink.ClientID + "'  ,  '" + lblCntLink.ClientID + "'  , " + maxLineRegular + ")");
         txtLink.Attributes.Add("onKeyUp", "textCounter( '" + txtLink.ClientID + "'  ,  '" + lblCntLink.ClientID + "'  , " + maxLineRegular + ")");
@@ -103,7 +103,7 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
             
 
             txtTitle.Text = HttpUtility.HtmlDecode(content.Substring(iPos + 9, iPosNext - iPos - 9));
-            lblCntTitle.Text = (maxLineTitel - txtTitle.Text.Length).ToString();
+            lblCntTitle.Text = (maxLineTitle - txtTitle.Text.Length).ToString();
            
             iPos = content.IndexOf("size=\"2\">", iPosNext + 1);
             iPosNext = content.IndexOf("</FONT>", iPos + 1);
