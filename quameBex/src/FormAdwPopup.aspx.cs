@@ -195,7 +195,7 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
             return adName;
 
         AdInfo ai = new AdInfo();
-        ai.AdType = 0;
+        ai.AdType = BannerTypes.AdText;
         ai.Name = "";
         ai = IMDBFactory.CampaignServices.CreateAd(ai);
         ai.Name = String.Format("AdText{0}.htm", ai.ID);
