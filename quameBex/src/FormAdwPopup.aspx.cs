@@ -148,8 +148,7 @@ public partial class FormAdwPopup : quameBex.UI.BaseWebPage, System.Web.SessionS
         string path = GetBannersPath(name);
         string physicalPath = Server.MapPath(path);
 
-        string content = "";
-            content = System.IO.File.ReadAllText(Server.MapPath("./res/AdWordTempl.htm"));
+        string content = System.IO.File.ReadAllText(Server.MapPath("./res/AdWordTempl.htm"));
         content = content.Replace("{%TITLE%}", HttpUtility.HtmlEncode(txtTitle.Text));
         content = content.Replace("{%FIRST%}", HttpUtility.HtmlEncode(txtFirst.Text));
         content = content.Replace("{%SECOND%}", HttpUtility.HtmlEncode(txtSecond.Text));
