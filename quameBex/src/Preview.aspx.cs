@@ -96,7 +96,6 @@ public partial class Preview : BaseWebPage
         string dir = AdUtils.GetCurrentCampaignAdTemplateUrl();
         int posOfFileName = localPath.LastIndexOf("\\");
         string fileName = localPath.Substring(posOfFileName + 1);
-        string url = String.Format("{0}/{1}", dir, fileName);
-        return url;
+        return String.Format("{0}/{1}", dir, fileName);
     }
 }
