@@ -25,12 +25,12 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
 
     private readonly string SignatureXSLFile = "~/Banners/Signature1.xsl";
     private readonly string SignatureTemplateXSLFile = "~/Banners/SignatureTemplate.xsl";
-    private readonly string SignatureTemplateFalbackHeader
+    private readonly string SignatureTemplateFallbackHeader
         = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
         + " <xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" xmlns:msxsl=\"urn:schemas-microsoft-com:xslt\" exclude-result-prefixes=\"msxsl\">"
         + " <xsl:template match=\" / \"><div>";
 
-    private readonly string SignatureTemplateFalbackFooter
+    private readonly string SignatureTemplateFallbackFooter
         = "</div></xsl:template><xsl:template match=\"UserData/DynamicField\"><span><xsl:value-of select=\"@value\"/></span></xsl:template></xsl:stylesheet>";
 
     private static readonly ILog logger = LogManager.GetLogger("WebPage:SignatureBuilder");
@@ -109,7 +109,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         }
         else
         {
-            template = String.Format("{0}{1}{2}", SignatureTemplateFalbackHeader, xsl, SignatureTemplateFalbackFooter);
+            template = String.Format("{0}{1}{2}", SignatureTemplateFallbackHeader, xsl, SignatureTemplateFallbackFooter);
         }
 
         try
