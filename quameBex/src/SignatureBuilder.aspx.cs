@@ -349,8 +349,6 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         var s = xsl.OuterXml.Replace("<xsl:call-template name=\"space\" />", string.Empty);
         xsl.LoadXml(s);
 
-        var body = xsl.GetElementsByTagName("body").Item(0);
-
         var nl = xsl.SelectNodes("//div[@name='detailLine']");
 
         return nl;
