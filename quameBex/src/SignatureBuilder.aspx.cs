@@ -349,9 +349,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         var s = xsl.OuterXml.Replace("<xsl:call-template name=\"space\" />", string.Empty);
         xsl.LoadXml(s);
 
-        var nl = xsl.SelectNodes("//div[@name='detailLine']");
-
-        return nl;
+        return xsl.SelectNodes("//div[@name='detailLine']");
     }
 
     private Dictionary<string, string> ParseDetailLineContent(string content)
