@@ -384,7 +384,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
 
             var dynamicField = content.Substring(posStart, posEnd - posStart);
 
-            dict.Add("DynamicField", content.Substring(posStart, posEnd - posStart));
+            dict.Add("DynamicField", dynamicField);
         }
 
         return dict;
