@@ -396,7 +396,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
         foreach (var pair in detailLineSettings.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
         {
             var kvp = pair.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-            if (kvp.Length != 2 || kvp[0].ToString().Trim() == "" || kvp[1].ToString().Trim() == "")
+            if (kvp.Length != 2 || kvp[0].Trim() == "" || kvp[1].Trim() == "")
                 continue;
             dd.Add(kvp[0].Trim(), kvp[1].Trim());
         }
