@@ -56,7 +56,7 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
     protected void btnSaveAndClose_Click(object sender, EventArgs e)
     {
         if (Save())
-            this.RegisterStartupScript("xcvxc", "<script type='text/javascript'>window.close();</script>");
+            this.RegisterStartupScript("WinCloseScript", "<script type='text/javascript'>window.close();</script>");
     }
     protected void btnLoad_Click(object sender, EventArgs e)
     {
