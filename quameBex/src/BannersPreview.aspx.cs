@@ -98,8 +98,7 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
 
         if (!FitToWeightLimit(FileUpload1.PostedFile))
         {
-            string errorText = String.Format(Resources.MultiLang.ErrorBannerExceedsMaxSize, config.BannerSizeLimit);
-            lblStatus.Text = errorText;
+            lblStatus.Text = String.Format(Resources.MultiLang.ErrorBannerExceedsMaxSize, config.BannerSizeLimit);
             return;
         }
 
