@@ -101,10 +101,10 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
                 lstBannerTypes.SelectedIndex = 0;
 
             ListItem item = lstPositions.Items.FindByValue(ainfo.AdPosition.ToString());
-            int p_index = 1;
+            int positionIndex = 1;
             if (item != null)
-                p_index = lstPositions.Items.IndexOf(item);
-            lstPositions.SelectedIndex = p_index;
+                positionIndex = lstPositions.Items.IndexOf(item);
+            lstPositions.SelectedIndex = positionIndex;
 
             ClearItems();
 
