@@ -575,9 +575,9 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
 
         string windowOptions = String.Format(OpenWindowOptionsTemplate, height, width);
         // The preview page reads the ad set from the session, so links are saved into it first.
-        string _javaScript = string.Format("window.open(\"AdsetPreview.aspx\",\"_blank\",\"{0}\", true)", windowOptions);
+        string script = string.Format("window.open(\"AdsetPreview.aspx\",\"_blank\",\"{0}\", true)", windowOptions);
 
-        ClientScript.RegisterStartupScript(GetType(), "ShowAdsetPreview", _javaScript, true);
+        ClientScript.RegisterStartupScript(GetType(), "ShowAdsetPreview", script, true);
     }
     /// <summary>
     /// Clears slot 1 to the empty -1 state and redraws from the session. The type list unlocks only
@@ -637,11 +637,11 @@ public partial class AdsetProperties_ : quameBex.UI.BaseWebPage, System.Web.Sess
                 AdSet.Ad3LinkUrl = GetLink(lstLinkType3.SelectedValue, txtLinkUrl3.Text);
         }
         // Now we can call the preview dialo
-        string ScriptMe = "IMG1_onclick();";
+        string script = "IMG1_onclick();";
         // Registers the preview call once per request.
         if (!ClientScript.IsStartupScriptRegistered("CallPreview"))
         {
-            ClientScript.RegisterStartupScript(GetType(), "CallPreview", ScriptMe, true);
+            ClientScript.RegisterStartupScript(GetType(), "CallPreview", script, true);
         }
     }
     protected void btnAddEdit1_Click(object sender, System.Web.UI.ImageClickEventArgs e)
