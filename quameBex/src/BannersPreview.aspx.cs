@@ -122,9 +122,9 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
 
     private void RebuildBannersList()
     {
-        AdInfo[] bi = IMDBFactory.CampaignServices.GetAds((int)AdSet.BannerType);
+        AdInfo[] ads = IMDBFactory.CampaignServices.GetAds((int)AdSet.BannerType);
         
-        if (bi == null || bi.Length == 0)
+        if (ads == null || ads.Length == 0)
             return;
 
         int selectedIndex = -1;
@@ -154,8 +154,8 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
 
 
         int cnt = 0;
-        Array.Reverse(bi);
-        foreach (AdInfo item in bi)
+        Array.Reverse(ads);
+        foreach (AdInfo item in ads)
         {
             DataRow row = dt.NewRow();
             row["id"] = item.ID;
