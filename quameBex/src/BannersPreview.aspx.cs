@@ -227,8 +227,8 @@ public partial class BannersPreview : quameBex.UI.BaseWebPage, System.Web.Sessio
             bool found = false;
 
             // GetAllCampaigns answers null when there are none.
-            CampaignInfo[] ci = IMDBFactory.CampaignServices.GetAllCampaigns() ?? new CampaignInfo[0];
-            foreach (CampaignInfo item in ci)
+            CampaignInfo[] campaigns = IMDBFactory.CampaignServices.GetAllCampaigns() ?? new CampaignInfo[0];
+            foreach (CampaignInfo item in campaigns)
             {
                 foreach (AdsetInfo ad in item.Ads)
                 {
