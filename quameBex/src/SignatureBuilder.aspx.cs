@@ -148,11 +148,11 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
     private void LoadSig()
     {
         pnlFields.Text = "";
-        XmlNodeList xn = null;
+        XmlNodeList detailLines = null;
 
         try
         {
-            xn = LoadSignature();
+            detailLines = LoadSignature();
         }
         catch (Exception ex)
         {
@@ -161,22 +161,22 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
             return;
         }
 
-        if (xn == null || xn.Count == 0)
+        if (detailLines == null || detailLines.Count == 0)
         {
             pnlFields.Text += Resources.EditorLineDefinition.field_1.Replace("field_**", "field_1") + Environment.NewLine;
             AppendSignatureDivs();
             return;
         }
 
-        for (int i = 0; i < xn.Count; i++)
+        for (int i = 0; i < detailLines.Count; i++)
         {
             Dictionary<string, string> lineSettings = null;
             Dictionary<string, string> lineContent = null;
 
-            try { lineSettings = ParseDetailLineSettings(xn[i].FirstChild.Attributes["style"].Value); }
+            try { lineSettings = ParseDetailLineSettings(detailLines[i].FirstChild.Attributes["style"].Value); }
             catch (Exception ex) { logger.Debug(ex); }
 
-            try { lineContent = ParseDetailLineContent(xn[i].FirstChild.InnerXml); }
+            try { lineContent = ParseDetailLineContent(detailLines[i].FirstChild.InnerXml); }
             catch (Exception ex) { logger.Debug(ex); }
 
             var newLine = CreateField(lineSettings, lineContent);
