@@ -391,17 +391,17 @@ public partial class SignatureBuilder : System.Web.UI.Page, IRequiresSessionStat
     }
     private Dictionary<string, string> ParseDetailLineSettings(string detailLineSettings)
     {
-        var dd = new Dictionary<string, string>();
+        var settings = new Dictionary<string, string>();
 
         foreach (var pair in detailLineSettings.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
         {
             var kvp = pair.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
             if (kvp.Length != 2 || kvp[0].Trim() == "" || kvp[1].Trim() == "")
                 continue;
-            dd.Add(kvp[0].Trim(), kvp[1].Trim());
+            settings.Add(kvp[0].Trim(), kvp[1].Trim());
         }
 
-        return dd;
+        return settings;
     }
 
     private void BuildDynamicFieldsToOptionList(string selectedOption)
