@@ -36,7 +36,7 @@ public partial class UsersManagementP : System.Web.UI.Page, IRequiresSessionStat
     }
     protected void lnkSave_Click(object sender, EventArgs e)
     {
-        var sRet = "";
+        var report = "";
 
         var newAdminPassword = txtAdminPass.Text.Trim();
         var newUserPassword = txtUserPass.Text.Trim();
@@ -70,13 +70,13 @@ public partial class UsersManagementP : System.Web.UI.Page, IRequiresSessionStat
             if (newAdminPassword != "")
             {
                 um.Reset(UserType.Admin, "", newAdminPassword);
-                sRet += "Admin's pass saved.<br />";
+                report += "Admin's pass saved.<br />";
             }
         }
         catch (Exception ex)
         {
             resultAdmin = false;
-            sRet += ex.Message;
+            report += ex.Message;
             logger.Error("Error saving admin's password", ex);
         }
 
@@ -85,13 +85,13 @@ public partial class UsersManagementP : System.Web.UI.Page, IRequiresSessionStat
             if (newUserPassword != "")
             {
                 um.Reset(UserType.User, "", newUserPassword);
-                sRet += "User's pass saved.<br />";
+                report += "User's pass saved.<br />";
             }
         }
         catch (Exception ex)
         {
             resultUser = false;
-            sRet += ex.Message;
+            report += ex.Message;
             logger.Error("Error saving user's password", ex);
         }
 
@@ -105,7 +105,7 @@ public partial class UsersManagementP : System.Web.UI.Page, IRequiresSessionStat
         }
         else
         {
-            lblDebug.Text = string.Format("<span style='color:red;'>{0}</span>", sRet);
+            lblDebug.Text = string.Format("<span style='color:red;'>{0}</span>", report);
         }
     }
 
